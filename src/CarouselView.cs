@@ -1,0 +1,7 @@
+/*
+ * Carousel with the base behaviour, adding and overriding nothing.
+ */
+using UnityEngine;
+
+public class CarouselView : CarouselBase {
+}
