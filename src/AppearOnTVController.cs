@@ -61,7 +61,7 @@ public class AppearOnTVController : MonoBehaviour
 			return;
 		}
 
-		if(NetworkConnectivity.CheckStatus() == NetworkStatus.NetworkStatusNotReachable)
+		if(NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 		{
 			NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] {"OK"},false,(string btn) =>
 			{
@@ -106,7 +106,7 @@ public class AppearOnTVController : MonoBehaviour
 		NotificationCenter.DefaultCenter.PostNotification(this, "AppearOnTVSet", false);
 
 
-		if(NetworkConnectivity.CheckStatus() == NetworkStatus.NetworkStatusNotReachable)
+		if(NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 		{
 			NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] {"OK", "Cancel"},false,(string btn) =>
 				{
@@ -154,7 +154,7 @@ public class AppearOnTVController : MonoBehaviour
 
 	public void ShowCityPopup()
 	{
-		if(NetworkConnectivity.CheckStatus() == NetworkStatus.NetworkStatusNotReachable)
+		if(NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 		{
 			NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] {"OK"},false,(string btn) =>
 			{

@@ -93,7 +93,7 @@ public partial class AssetLoader : MonoBehaviour {
     }
 
     void OnMusicLoaded() {
-        if (NetworkConnectivity.CheckStatus() != Status.NoConnection) {
+        if (NetworkConnectivity.CheckStatus() != NetworkConnectivity.Status.NoConnection) {
             ContentDownload.Instance.GetMusicList(remoteList => {
                 if (remoteList.Count > 0) {
                     SaveMusicOrder(remoteList);
@@ -177,7 +177,7 @@ public partial class AssetLoader : MonoBehaviour {
     }
 
     void OnTemplatesLoaded() {
-        if (NetworkConnectivity.CheckStatus() != Status.NoConnection) {
+        if (NetworkConnectivity.CheckStatus() != NetworkConnectivity.Status.NoConnection) {
             ContentDownload.Instance.GetTemplateList(remoteList => {
                 if (remoteList.Count > 0) {
                     SaveTemplateOrder(remoteList);

@@ -16,7 +16,7 @@ public class AudioMuxerExample : MonoBehaviour
 
 	void Start()
 	{
-		StartCoroutine(DownloadAudioFile("http://www.files.example/files/TestAudio.wav"));
+		StartCoroutine(DownloadAudioFile(Environment.GetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL") ?? "http://www.files.example/files/TestAudio.wav"));
 	}
 
 	private IEnumerator DownloadAudioFile(string url)
@@ -37,7 +37,7 @@ public class AudioMuxerExample : MonoBehaviour
 		www.Dispose();
 
 		sourceAudioPath = path;
-		StartCoroutine(DownloadVideoFile("http://www.files.example/files/TestVideo.mp4")); 
+		StartCoroutine(DownloadVideoFile(Environment.GetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL") ?? "http://www.files.example/files/TestVideo.mp4")); 
 	}
 
 	private IEnumerator DownloadVideoFile(string url)

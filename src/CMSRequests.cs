@@ -13,6 +13,8 @@ using System.Security.Cryptography.X509Certificates;
 
 public class CMSRequests
 {
+    static readonly string baseUrl = Environment.GetEnvironmentVariable("CMS_URL") ?? "https://backend.example/";
+
     private List<RestRequestAsyncHandle> asyncRequests = new List<RestRequestAsyncHandle>();
 
     public event Action<string> OnError;
@@ -33,7 +35,7 @@ public class CMSRequests
     public void GetAddressList(Action<List<AddressJSON>> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/venues?page=-1";
+        string endpoint = baseUrl + "venues?page=-1";
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -44,7 +46,7 @@ public class CMSRequests
     public void GetAudioList(Action<List<MusicJSON>> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/audiotemplates/?page=-1&v=13&ze=13";
+        string endpoint = baseUrl + "audiotemplates/?page=-1&v=13&ze=13";
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -55,7 +57,7 @@ public class CMSRequests
     public void GetTemplateList(Action<List<TemplateJSON>> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/videotemplates/?page=-1&v=13&ze=13";
+        string endpoint = baseUrl + "videotemplates/?page=-1&v=13&ze=13";
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -66,7 +68,7 @@ public class CMSRequests
     public void GetHotVideos(Action<List<VideoJSON>> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/videos/?hot=true";
+        string endpoint = baseUrl + "videos/?hot=true";
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -77,7 +79,7 @@ public class CMSRequests
     public void GetVideoByID(string id, Action<VideoJSON> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/" + string.Format("videos/{0}", id);
+        string endpoint = baseUrl + string.Format("videos/{0}", id);
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -88,7 +90,7 @@ public class CMSRequests
     public void GetUserToken(string deviceID, Action<string> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/devices/";
+        string endpoint = baseUrl + "devices/";
 
         request.AddParameter("deviceToken", deviceID);
 
@@ -101,7 +103,7 @@ public class CMSRequests
     public void GetAppVersion(Action<string> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/versions/";
+        string endpoint = baseUrl + "versions/";
 
         ExecuteGet(request, endpoint, (response) =>
         {
@@ -124,7 +126,7 @@ public class CMSRequests
     {
         Debug.Log("Uploading vid with number: " + contact + " ON TV: " + onTV);
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/videos/";
+        string endpoint = baseUrl + "videos/";
 
         request.AddParameter("deviceToken", deviceToken);
         request.AddParameter("userId", userId);
@@ -157,7 +159,7 @@ public class CMSRequests
         string token)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/" + string.Format("videos/{0}/remove", videoId);
+        string endpoint = baseUrl + string.Format("videos/{0}/remove", videoId);
 
         request.AddParameter("videoId", videoId);
         request.AddParameter("userId", userId);
@@ -173,7 +175,7 @@ public class CMSRequests
         Action<string> onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/tokens/generate";
+        string endpoint = baseUrl + "tokens/generate";
 
         request.AddParameter("deviceToken", deviceToken);
         request.AddParameter("userId", userId);
@@ -194,7 +196,7 @@ public class CMSRequests
         Action onComplete)
     {
         RestRequest request = new RestRequest();
-        string endpoint = "https://backend.example/" + String.Format("videos/{0}/ontv", videoId);
+        string endpoint = baseUrl + String.Format("videos/{0}/ontv", videoId);
 
         request.AddParameter("videoId", videoId);
         request.AddParameter("userId", userId);

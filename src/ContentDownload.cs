@@ -975,6 +975,16 @@ public class ContentDownload : MonoBehaviour
         UpdateDownloadedAssets(assets);
     }
 
+    // Records the bundles copied from StreamingAssets (named <id><title>.unityBundle) in the database.
+    public IEnumerator CacheLocalFiles(Action onComplete)
+    {
+        foreach (string folder in new[] { "/MusicAssets", "/TemplateAssets" })
+            foreach (string file in Directory.GetFiles(Application.persistentDataPath + folder, "*.unityBundle"))
+                UpdateDownloadedAsset(new DownloadabeAsset(Path.GetFileName(file).Substring(0, 24), file, DateTime.Now, false));
+        onComplete();
+        yield break;
+    }
+
     #endregion  
 
     #region Events

@@ -297,7 +297,7 @@ public class GalleryCarouselItem : CarouselItemBase
 	
 	public void Share()
 	{
-		if(NetworkConnectivity.CheckStatus () == NetworkConnectivity.ConnectionStatus.NoConnection){
+		if(NetworkConnectivity.CheckStatus () == NetworkConnectivity.Status.NoConnection){
 		    NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] { "OK" }, false, delegate(string btn) {});
 		    return;
 		} else {
@@ -332,7 +332,7 @@ public class GalleryCarouselItem : CarouselItemBase
 	public void SubmitToTV ()
 	{
 		if (myVideoData != null && !myVideoData.data.appearOnTv) {
-			if(NetworkConnectivity.CheckStatus () == NetworkConnectivity.ConnectionStatus.NoConnection){
+			if(NetworkConnectivity.CheckStatus () == NetworkConnectivity.Status.NoConnection){
 				NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] { "OK" }, false, delegate(string btn) {});
 				return;
 			}

@@ -289,7 +289,7 @@ public class GalleryStateController : MonoBehaviour
 
     public void ShowVideos()
     {
-        if (Calromex.NetworkConnectivity.CheckStatus() == Calromex.NetworkConnectivity.Status.NotReachable)
+        if (Calromex.NetworkConnectivity.CheckStatus() == Calromex.NetworkConnectivity.Status.NoConnection)
         { // No Internet connection
             NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new string[] { "OK" }, false, (string btn) =>
                 {

@@ -194,7 +194,7 @@ public class LoadingStateController : MonoBehaviour {
 
 	void OnLocalFilesInitFinished(){
 		Debug.Log ("OnLocalFilesInitFinished");
-		if (NetworkConnectivity.CheckStatus () == NetworkConnectivity.Status.NONE) {
+		if (NetworkConnectivity.CheckStatus () == NetworkConnectivity.Status.NoConnection) {
 			AssetLoader.Instance.Init ();
 		} else {
 			CheckForNewContent ();

@@ -135,7 +135,7 @@ public class TVController : MonoBehaviour
 		if(cityDropdown.captionText.text == "Select a venue")
 			return;
 		
-		if (NetworkConnectivity.CheckStatus() == Status.Unknown)
+		if (NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 		{
 			NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new [] { "OK" }, false, (btn) =>
 			{
@@ -197,7 +197,7 @@ public class TVController : MonoBehaviour
 		
 		if (string.IsNullOrEmpty(myVideoData.data.id))
 		{
-			if (NetworkConnectivity.CheckStatus() == Status.Unknown)
+			if (NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 			{
 				NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new [] { "OK" }, false, (btn) =>
 				{
@@ -290,7 +290,7 @@ public class TVController : MonoBehaviour
 	
 	public void ShowCityPopup()
 	{
-		if (NetworkConnectivity.CheckStatus() == Status.Unknown)
+		if (NetworkConnectivity.CheckStatus() == NetworkConnectivity.Status.NoConnection)
 		{
 			NativeDialogs.Instance.ShowMessageBox(GlobalStrings.DIALOGUE_INTERNET_ERROR, string.Empty, new [] { "OK" }, false, (btn) =>
 			{

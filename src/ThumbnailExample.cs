@@ -15,7 +15,7 @@ public class ThumbnailExample : MonoBehaviour
 
 	public void DownloadVideoAndGenerateThumbnail()
 	{
-		string url = "http://videos.example/files/sample_video.mp4";
+		string url = System.Environment.GetEnvironmentVariable("THUMBNAIL_SAMPLE_URL") ?? "http://videos.example/files/sample_video.mp4";
 		StartCoroutine(DownloadVideo(url));
 	}
 

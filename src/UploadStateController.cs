@@ -152,7 +152,7 @@ public class UploadStateController : MonoBehaviour {
         appearOnTV = false;
         mobileNo = string.Empty;
 
-        if (Calromex.NetworkConnectivity.CheckStatus() != Calromex.NetworkConnectivity.Status.NO_CONNECTION) {
+        if (Calromex.NetworkConnectivity.CheckStatus() != Calromex.NetworkConnectivity.Status.NoConnection) {
             UploadVideo(newVid);
         } else {
             AssetLoader.Instance.AddNewMyVideo(newVid);
@@ -224,7 +224,7 @@ public class UploadStateController : MonoBehaviour {
 	}
 
     private void Update() {
-        if (StateMachine.Instance.IsStateCurrent(StateMachine.Instance.Upload) && isUploading && Calromex.NetworkConnectivity.CheckStatus() == Calromex.NetworkConnectivity.Status.NO_CONNECTION) {
+        if (StateMachine.Instance.IsStateCurrent(StateMachine.Instance.Upload) && isUploading && Calromex.NetworkConnectivity.CheckStatus() == Calromex.NetworkConnectivity.Status.NoConnection) {
             ContentDownload.Instance.CancelAllRequests();
             NotificationCenter.DefaultCenter.PostNotification(this, "StopLoadingAnimation");
             NotificationCenter.DefaultCenter.PostNotification(this, "HideLoadingMessage");

@@ -17,7 +17,7 @@ using System.Collections.Generic;
 
 namespace Calromex { 
 	public class ProfanityFilter {
-		private const string PROFANITY_JSON_URL = "http://files.example/files/profanity_list.json"; 
+		private static readonly string PROFANITY_JSON_URL = Environment.GetEnvironmentVariable("PROFANITY_URL") ?? "http://files.example/files/profanity_list.json"; 
 		private static Regex profaneRegex;
 
 		public static void Initialize() {

@@ -1,0 +1,70 @@
+// The start, playing Unity's part: dotnet run --project example [-- <ComponentName>] [--data <folder>] [--seconds N] [--click "<label>"]...
+// Resets the engine (persistentDataPath = the data folder, default ./data; dataPath = this program's folder), starts the
+// content-server stand-in in-process when CMS_URL is not set, builds the scene (or puts the named component alone on a
+// GameObject "Examples"), runs frames until Application.Quit() or the time limit, and prints the active objects and texts.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+
+static class Program {
+
+	static int Main(string[] args) {
+		string component = null, data = "data";
+		float seconds = 30f;
+		var clicks = new List<string>();
+		for (int i = 0; i < args.Length; i++) {
+			switch (args[i]) {
+			case "--data": data = args[++i]; break;
+			case "--seconds": seconds = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
+			case "--click": clicks.Add(args[++i]); break;
+			default: component = args[i]; break;
+			}
+		}
+		data = Path.GetFullPath(data);
+		Directory.CreateDirectory(data);
+
+		CmsServer server = null;
+		if (Environment.GetEnvironmentVariable("CMS_URL") == null) {
+			server = CmsServer.Start();
+			Environment.SetEnvironmentVariable("CMS_URL", server.Url);
+			Environment.SetEnvironmentVariable("PROFANITY_URL", server.Url + "files/profanity_list.json");
+			Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", server.Url + "files/sample_video.mp4");
+			Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", server.Url + "files/TestAudio.wav");
+			Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", server.Url + "files/TestVideo.mp4");
+			Console.WriteLine("Content server stand-in at " + server.Url);
+		}
+
+		Engine.Reset(data, AppContext.BaseDirectory.TrimEnd('/', '\\'));
+		GameObject root;
+		if (component == null) {
+			MainScene.Build();
+			root = MainScene.Root;
+		} else {
+			Type type = typeof(StateMachine).Assembly.GetTypes().FirstOrDefault(t => (t.Name == component || t.FullName == component) && typeof(MonoBehaviour).IsAssignableFrom(t));
+			if (type == null) {
+				Console.Error.WriteLine("No MonoBehaviour named " + component + " in the game assembly.");
+				return 1;
+			}
+			root = new GameObject("Examples");
+			root.AddComponent(type);
+		}
+		foreach (string label in clicks) Engine.ClickGui(label);
+		Engine.RunUntil(() => Engine.QuitRequested, seconds);
+
+		Console.WriteLine("--- Screen after " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s" + (Engine.QuitRequested ? " (quit)" : ""));
+		Print(root.transform, 0);
+		if (server != null) server.Stop();
+		return 0;
+	}
+
+	static void Print(Transform t, int depth) {
+		if (!t.gameObject.activeSelf) return;
+		Text text = t.GetComponent<Text>();
+		Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : ""));
+		foreach (Transform child in t) Print(child, depth + 1);
+	}
+}
