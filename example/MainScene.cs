@@ -17,7 +17,7 @@ public static class MainScene {
 		Transform r = Root.transform;
 
 		// Cameras, the live video and the managers
-		var uiCam = Obj("UI Camera", r, typeof(Camera), typeof(UIBlurController));
+		Obj("UI Camera", r, typeof(Camera), typeof(UIBlurController));
 		Obj("Modals Camera", r, typeof(Camera), typeof(ModalsBlurController));
 		Obj("Preview Camera", r, typeof(Camera), typeof(PreviewBlurController));
 		var videoCam = Obj("Video Camera", r, typeof(Camera), typeof(TemplateBlurController));
@@ -84,12 +84,12 @@ public static class MainScene {
 		var countdown = Obj("CountdownStateController", c).AddComponent<CountdownStateController>();
 		countdown.countdownView = Off(Obj("CountdownView", countdown.transform));
 		countdown.countdownText = Txt("CountdownText", countdown.countdownView.transform);
-		countdown.cancelButton = Btn("CancelButton", countdown.transform, countdown.GoHome);
+		countdown.cancelButton = Btn("CancelButton", countdown.countdownView.transform, countdown.GoHome);
 
 		var recording = Obj("RecordingStateController", c).AddComponent<RecordingStateController>();
 		recording.recordingView = Off(Obj("RecordingView", recording.transform, typeof(CanvasGroup)));
 		recording.progressBar = Off(Obj("ProgressBar", recording.transform, typeof(Image)));
-		recording.cancelButton = Btn("CancelButton", recording.transform, recording.GoHome);
+		recording.cancelButton = Btn("CancelButton", recording.recordingView.transform, recording.GoHome);
 		recording.skipButton = Off(Btn("SkipButton", recording.recordingView.transform, recording.GoRecordingFinished));
 		recording.recordController = recorder;
 
@@ -292,12 +292,19 @@ public static class MainScene {
 	}
 
 	static T Carousel<T>(string name, Transform panel, float itemWidth, float itemHeight) where T : CarouselBase {
+		// The scroll rect is one item wide; the content starts at its left edge and grows to the right.
 		var go = Obj(name, panel, typeof(CustomScrollRect));
-		go.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, itemHeight);
-		var content = Obj("Content", go.transform);
-		go.GetComponent<CustomScrollRect>().content = content.GetComponent<RectTransform>();
+		go.GetComponent<RectTransform>().sizeDelta = new Vector2(itemWidth, itemHeight);
+		var content = Obj("Content", go.transform).GetComponent<RectTransform>();
+		content.anchorMin = Vector2.zero;
+		content.anchorMax = new Vector2(0, 1);
+		content.pivot = new Vector2(0, 0.5f);
+		content.sizeDelta = Vector2.zero;
+		var scroll = go.GetComponent<CustomScrollRect>();
+		scroll.content = content;
+		scroll.vertical = false;
 		var carousel = go.AddComponent<T>();
-		carousel.content = content;
+		carousel.content = content.gameObject;
 		carousel.itemWidth = itemWidth;
 		carousel.itemHeight = itemHeight;
 		return carousel;

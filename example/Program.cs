@@ -53,7 +53,7 @@ static class Program {
 			root.AddComponent(type);
 		}
 		foreach (string label in clicks) Engine.ClickGui(label);
-		Engine.RunUntil(() => Engine.QuitRequested, seconds);
+		Engine.Run(seconds);
 
 		Console.WriteLine("--- Screen after " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s" + (Engine.QuitRequested ? " (quit)" : ""));
 		Print(root.transform, 0);

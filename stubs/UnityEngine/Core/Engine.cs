@@ -18,6 +18,7 @@ namespace UnityEngine {
 		internal static List<string> guiClicks = new List<string>();
 		internal static bool creating;
 		internal static int frame;
+		// Outstanding HTTP requests of any client in the process (HttpClient metrics): a frame waiting on them lets real time pass.
 		static long httpActive;
 		static MeterListener meters;
 
@@ -312,8 +313,8 @@ namespace UnityEngine {
 		internal void Stop() {
 			if (done) return;
 			done = true;
-			owner.routines.Remove(this);
-			foreach (Coroutine w in waiters) if (!w.done && w.wait == this && w.owner.Alive) w.Advance();
+			if (owner != null) owner.routines.Remove(this);
+			foreach (Coroutine w in waiters) if (!w.done && w.wait == this && (w.owner == null || w.owner.Alive)) w.Advance();
 		}
 	}
 }

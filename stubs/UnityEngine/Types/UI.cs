@@ -10,14 +10,19 @@ namespace UnityEngine.Events {
 
 	public abstract class UnityEventBase {
 		internal readonly List<Delegate> listeners = new List<Delegate>();
+		// Persistent calls, as a scene or prefab wires them (target, method name): kept by Instantiate, called before the listeners.
+		internal readonly List<KeyValuePair<Object, string>> calls = new List<KeyValuePair<Object, string>>();
 		public void RemoveAllListeners() { listeners.Clear(); }
+		internal void InvokeCalls() {
+			foreach (var c in calls.ToArray()) if (c.Key != null) c.Key.GetType().GetMethod(c.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c.Key, null);
+		}
 	}
 
 	// Listeners are called in the order added; a listener added during Invoke waits for the next one.
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { listeners.Add(call); }
 		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-		public void Invoke() { foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)(); }
+		public void Invoke() { InvokeCalls(); foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)(); }
 	}
 
 	public abstract class UnityEvent<T0> : UnityEventBase {

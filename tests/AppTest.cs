@@ -1,0 +1,72 @@
+// Shared set-up of the tests: one content-server stand-in for the run, and per test a fresh data folder,
+// fresh host settings of the device stand-ins and (on demand) the app's scene from MainScene.
+using System;
+using System.IO;
+using System.Linq;
+using com.ixvotra.calromex;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class AppTest : IDisposable {
+	protected static readonly CmsServer Server = StartServer();
+	protected readonly string Data;
+
+	protected AppTest() {
+		Data = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
+		NativeDialogs.Answers.Clear();
+		NativeDialogs.Shown.Clear();
+		AllowCameraPlugin.PermissionType = 2;
+		AllowCameraPlugin.AllowWhenAsked = true;
+		CalromexLib.ConnectionType = "WIFI";
+		CalromexLib.DeviceYear = 2016;
+		CalromexLib.StoreVersion = "1.0";
+		CalromexLib.InstalledApps = new System.Collections.Generic.HashSet<string> { "email", "sms" };
+		CalromexLib.Clipboard = null;
+		CalromexLib.Shares.Clear();
+		Tracker.TrackedFaces = 1;
+		Engine.Reset(Data, AppContext.BaseDirectory.TrimEnd('/', '\\'));
+	}
+
+	public void Dispose() {
+		try { Directory.Delete(Data, true); } catch (IOException) { }
+	}
+
+	static CmsServer StartServer() {
+		CmsServer s = CmsServer.Start();
+		Environment.SetEnvironmentVariable("CMS_URL", s.Url);
+		Environment.SetEnvironmentVariable("PROFANITY_URL", s.Url + "files/profanity_list.json");
+		Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", s.Url + "files/sample_video.mp4");
+		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", s.Url + "files/TestAudio.wav");
+		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", s.Url + "files/TestVideo.mp4");
+		return s;
+	}
+
+	// The scene, with the intro video's end (LoadingStateController.Init and its date check, which ends the app)
+	// taken out: tests begin behind that check by calling what runs after it.
+	protected void BuildScene() {
+		MainScene.Build();
+		UnityEngine.Object.Destroy(Find<LoadingStateController>().introVideo.GetComponent<MediaPlayerCtrl>());
+		Engine.Step();
+	}
+
+	// What LoadingStateController.Init runs behind its date check on a first start with the camera allowed,
+	// then the frames until the app is Home.
+	protected void GoHome() {
+		BuildScene();
+		NotificationCenter.DefaultCenter.PostNotification(null, "OnCameraAllowed");
+		AssetLoader.Instance.ClearFiles();
+		AssetLoader.Instance.InitLocalFiles();
+		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 30), "the app did not reach Home");
+		Engine.Run(2);
+	}
+
+	protected static bool IsState(StateMachine.State s) { return StateMachine.Instance.IsStateCurrent(s); }
+
+	protected static T Find<T>() where T : Component { return MainScene.Root.GetComponentsInChildren<T>(true).First(); }
+
+	protected static GameObject FindObject(string name) {
+		return MainScene.Root.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+	}
+}
