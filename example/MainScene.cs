@@ -26,6 +26,7 @@ public static class MainScene {
 		var videoCtrl = Obj("VideoController", r, typeof(VideoController));
 		var videoRenderer = Obj("VideoRenderer", videoCtrl.transform, typeof(MeshFilter), typeof(MeshRenderer)).GetComponent<MeshRenderer>();
 		videoRenderer.sharedMaterial = new Material(Shader.Find("Unlit/Texture"));
+		videoRenderer.sharedMaterial.SetTexture("_MainTex", new Texture2D(1280, 720));   // the camera image the tracker SDK draws
 		var tracker = Obj("Tracker", r).AddComponent<Tracker>();
 		var testTemplateObjects = Obj("TestTemplateObjects", r);
 		Obj("AppSettings", r, typeof(AppSettings));
@@ -70,6 +71,8 @@ public static class MainScene {
 		home.templateCarousel = Carousel<TemplateCarousel>("TemplateCarousel", home.templatesCarouselPanel.transform, 300, 300);
 		home.templateCarousel.selectedNameLabel = Txt("SelectedNameLabel", home.templatesCarouselPanel.transform).gameObject;
 		home.templateCarousel.testTemplateObjetcs = testTemplateObjects;
+		// The looping carousel shifts items and content by whole itemWidths, so its items are spaced at full width.
+		home.templateCarousel.scaleMin = 1;
 		home.musicCarouselPanel = Obj("MusicCarouselPanel", hv);
 		home.musicCarousel = Carousel<MusicCarousel>("MusicCarousel", home.musicCarouselPanel.transform, 300, 300);
 		home.musicCarousel.selectedNameLabel = Txt("SelectedNameLabel", home.musicCarouselPanel.transform).gameObject;
@@ -136,6 +139,8 @@ public static class MainScene {
 		var menu = Obj("MenuStateController", c).AddComponent<MenuStateController>();
 		menu.topLeftAnchor = Obj("TopLeftAnchor", menu.transform);
 		menu.bottomRightAnchor = Obj("BottomRightAnchor", menu.transform);
+		menu.topLeftAnchor.transform.localPosition = new Vector3(-Screen.width / 2, Screen.height / 2, 0);
+		menu.bottomRightAnchor.transform.localPosition = new Vector3(Screen.width / 2, -Screen.height / 2, 0);
 		menu.menuView = Off(Obj("MenuView", menu.transform, typeof(Image)));
 		menu.tipsButton = Btn("TipsButton", menu.transform, menu.GoTips, "Tips & Tricks").GetComponent<Button>();
 		menu.tipsImage = Obj("Icon", menu.tipsButton.transform, typeof(Image)).GetComponent<Image>();
@@ -151,7 +156,8 @@ public static class MainScene {
 		var about = Obj("AboutStateController", c).AddComponent<AboutStateController>();
 		about.aboutView = Off(Obj("AboutView", about.transform, typeof(Image)));
 		Txt("Text", about.aboutView.transform, "Record a music video with a face filter and a song.");
-		Btn("SeeMoreButton", about.aboutView.transform, null, "See more").AddComponent<SeeMoreLinkButton>();
+		var seeMore = Btn("SeeMoreButton", about.aboutView.transform, null, "See more").AddComponent<SeeMoreLinkButton>();
+		seeMore.GetComponent<Button>().onClick.AddListener(seeMore.ButtonClicked);
 		about.closeButton = Btn("CloseButton", about.transform, about.GoHome);
 
 		var tips = Obj("TipsStateController", c).AddComponent<TipsStateController>();
@@ -207,7 +213,7 @@ public static class MainScene {
 		full.uiRaycaster = fullCanvas.GetComponent<GraphicRaycaster>();
 		full.mediaPlayer = Video("VideoPlayback", full.transform);
 		full.videoPlayback = full.mediaPlayer.gameObject;
-		full.coverImage = Off(Obj("CoverImage", full.transform, typeof(Image)));
+		full.coverImage = Off(Obj("CoverImage", full.transform, typeof(Image), typeof(CanvasRenderer)));
 		full.pauseBtn = Btn("PauseButton", full.transform, full.VideoPreviewTapped);
 		full.pauseIcon = Obj("PauseIcon", full.transform, typeof(Image));
 		full.loadingAnimation = SmallLoading(full.transform);
@@ -216,7 +222,7 @@ public static class MainScene {
 		var galleryCanvas = Canvas("GalleryVideo Canvas", r);
 		var galleryPlayer = Obj("GalleryVideoPlayerController", galleryCanvas.transform).AddComponent<GalleryVideoPlayerController>();
 		galleryPlayer.videoPlayback = Video("VideoPlayback", galleryPlayer.transform, galleryPlayer.VideoPreviewTapped).gameObject;
-		galleryPlayer.tint = Obj("Tint", galleryPlayer.transform, typeof(Image));
+		galleryPlayer.tint = Obj("Tint", galleryPlayer.transform, typeof(Image), typeof(CanvasRenderer));
 		galleryPlayer.loadingAnimation = SmallLoading(galleryPlayer.transform);
 		galleryPlayer.closeButton = Btn("CloseButton", galleryPlayer.transform, galleryPlayer.Close);
 

@@ -25,6 +25,7 @@ public class TemplateController : MonoBehaviour
         NotificationCenter.DefaultCenter.AddObserver(this, "ResumeTemplate");
 		NotificationCenter.DefaultCenter.AddObserver(this, "ReloadCurrentTemplate");
         NotificationCenter.DefaultCenter.AddObserver(this, "PrepareTemplate");
+        NotificationCenter.DefaultCenter.AddObserver(this, "MusicBeatEvent");
     }
 
     private void OnDestroy()
@@ -37,6 +38,12 @@ public class TemplateController : MonoBehaviour
         NotificationCenter.DefaultCenter.RemoveObserver(this, "ResumeTemplate");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "ReloadCurrentTemplate");
         NotificationCenter.DefaultCenter.RemoveObserver(this, "PrepareTemplate");
+        NotificationCenter.DefaultCenter.RemoveObserver(this, "MusicBeatEvent");
+    }
+
+    private void MusicBeatEvent(Notification noti)
+    {
+        activeTemplate.MusicBeat();
     }
 
     private void CreateTemplate(Notification noti)

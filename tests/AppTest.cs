@@ -13,6 +13,9 @@ public abstract class AppTest : IDisposable {
 	protected static readonly CmsServer Server = StartServer();
 	protected readonly string Data;
 
+	// Explicit, so the server is started and the settings set before the first test's code runs.
+	static AppTest() { }
+
 	protected AppTest() {
 		Data = Path.Combine(Path.GetTempPath(), "apptest-" + Guid.NewGuid().ToString("N"));
 		NativeDialogs.Answers.Clear();
@@ -51,11 +54,11 @@ public abstract class AppTest : IDisposable {
 		Engine.Step();
 	}
 
-	// What LoadingStateController.Init runs behind its date check on a first start with the camera allowed,
+	// What LoadingStateController.Init runs behind its date check on a first start, the camera allowed when asked,
 	// then the frames until the app is Home.
 	protected void GoHome() {
 		BuildScene();
-		NotificationCenter.DefaultCenter.PostNotification(null, "OnCameraAllowed");
+		AllowCameraPlugin.Instance.AskCameraPermissions();
 		AssetLoader.Instance.ClearFiles();
 		AssetLoader.Instance.InitLocalFiles();
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 30), "the app did not reach Home");

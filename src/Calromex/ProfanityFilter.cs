@@ -53,7 +53,6 @@ namespace Calromex {
 						.Replace (".", "\\.")
 						.Replace ("!", "\\!")
 						.Replace ("+", "\\+")
-						.Replace ("_", "\\_")
 						.Replace ("-", "\\-");
 
 					sb.Append (joinedWord);

@@ -29,7 +29,7 @@ namespace UnityEngine {
 			foreach (Coroutine c in routines) c.done = true;
 			foreach (GameObject go in objects.ToArray()) Kill(go, false);
 			objects.Clear(); behaviours.Clear(); routines.Clear(); destroyQueue.Clear(); guiClicks.Clear(); OpenedUrls.Clear();
-			frame = 0; QuitRequested = false;
+			frame = 0; QuitRequested = false; idleWorkers = BusyWorkers();
 			Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
 			Random.rng = new System.Random(1);
 			Directory.CreateDirectory(persistentDataPath);
@@ -76,7 +76,16 @@ namespace UnityEngine {
 				destroyQueue.Clear();
 				foreach (Object o in q) DestroyNow(o);
 			}
-			if (WWW.pending > 0 || Interlocked.Read(ref httpActive) > 0 || ThreadPool.PendingWorkItemCount > 0) Thread.Sleep(10);
+			if (WWW.pending > 0 || Interlocked.Read(ref httpActive) > 0 || ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > idleWorkers) Thread.Sleep(10);
+		}
+
+		// Pool threads at work besides the caller and those the host keeps busy (counted at Reset): a request being built
+		// or its answer parsed (RestSharp) is network time too.
+		static int idleWorkers;
+		static int BusyWorkers() {
+			ThreadPool.GetMaxThreads(out int max, out _);
+			ThreadPool.GetAvailableThreads(out int free, out _);
+			return max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
 		}
 
 		public static void Run(float seconds) {

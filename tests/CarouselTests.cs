@@ -1,0 +1,89 @@
+// The carousel geometry that CarouselBase's comments spell out, with the numbers they give.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class CarouselTests : AppTest {
+	class Row : CarouselBase {
+		public Dictionary<int, float> scales = new Dictionary<int, float>(), alphas = new Dictionary<int, float>();
+		public int Nearest(float p) { return FindNearestTo(new Vector2(p, 0)); }
+		public override void UpdateItemScale(int item, float scale, float alpha) { scales[item] = scale; alphas[item] = alpha; }
+	}
+
+	// A panel with a one-item-wide scroll rect whose content grows to the right, as MainScene builds the carousels.
+	static Row Build(float itemWidth, float itemHeight, bool is16by9 = false) {
+		var panel = new GameObject("Panel");
+		panel.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
+		var go = new GameObject("Carousel");
+		go.AddComponent<RectTransform>().sizeDelta = new Vector2(itemWidth, itemHeight);
+		go.transform.SetParent(panel.transform, false);
+		var content = new GameObject("Content").AddComponent<RectTransform>();
+		content.transform.SetParent(go.transform, false);
+		content.anchorMin = Vector2.zero;
+		content.anchorMax = new Vector2(0, 1);
+		content.pivot = new Vector2(0, 0.5f);
+		content.sizeDelta = Vector2.zero;
+		var scroll = go.AddComponent<CustomScrollRect>();
+		scroll.content = content;
+		scroll.vertical = false;
+		var row = go.AddComponent<Row>();
+		row.content = content.gameObject;
+		row.itemWidth = itemWidth;
+		row.itemHeight = itemHeight;
+		row.is16by9 = is16by9;
+		return row;
+	}
+
+	[Fact]
+	public void FiveItemsOfWidth100() {
+		var row = Build(100, 100);
+		Assert.Equal(350, row.GetTotalWidth(5), 3);   // before Init the full-size room is left out
+		row.Init();
+		for (int i = 0; i < 5; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() }, { "label", "L" + i } });
+		Engine.Step();
+		Assert.Equal(380, row.GetTotalWidth(), 3);
+		Assert.Equal(140, row.GetXOffsetForWidth(380), 3);
+		var xs = new List<float>();
+		foreach (Transform t in row.content.transform) xs.Add(((RectTransform)t).anchoredPosition.x);
+		Assert.Equal(new[] { -140f, -70f, 0f, 70f, 140f }, xs.ConvertAll(x => Mathf.Round(x)).ToArray());
+		Assert.Equal(-140, row.GetXRelativeToPosition(Vector2.zero), 3);
+		Assert.Equal(0, row.GetXRelativeToPosition(new Vector2(0.5f, 0)), 3);
+		Assert.Equal(140, row.GetXRelativeToPosition(Vector2.one), 3);
+		Assert.Equal(2, row.Nearest(0.5f));
+		Assert.Equal(0, row.Nearest(0.1f));
+		Assert.Equal(4, row.Nearest(0.95f));
+		Assert.Equal(0.5f, row.GetXPositionToItem(2), 3);
+		Assert.Equal(1f, row.GetXPositionToItem(4), 3);
+		// 25 left of centre: halfway in, scale 0.85 and alpha 0.75; 70 off is out (the minimums).
+		row.UpdateItemsForPosition(new Vector2(165f / 280f, 0));
+		Assert.Equal(0.85f, row.scales[2], 3);
+		Assert.Equal(0.75f, row.alphas[2], 3);
+		Assert.Equal(0.7f, row.scales[1], 3);
+		row.UpdateItemsForPosition(new Vector2(0.5f, 0));
+		Assert.Equal(1f, row.scales[2], 3);
+	}
+
+	// The snap tween lasts the normalized distance (0 → 0.5: 0.5 s), and lands on the item.
+	[Fact]
+	public void ScrollToItemTakesTheNormalizedDistanceInSeconds() {
+		var row = Build(100, 100);
+		row.Init();
+		for (int i = 0; i < 5; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() } });
+		Engine.Step();
+		row.ScrollToItem(2);
+		Engine.Run(0.4f);
+		Assert.False(row.IsItemSelected(2));
+		Assert.InRange(row.GetComponent<CustomScrollRect>().horizontalNormalizedPosition, 0.3f, 0.499f);
+		Engine.Run(0.2f);
+		Assert.True(row.IsItemSelected(2));
+		Assert.Equal(0.5f, row.GetComponent<CustomScrollRect>().horizontalNormalizedPosition, 3);
+	}
+
+	[Fact]
+	public void SixteenByNineFitsTheLargestBox() {
+		var row = Build(160, 100, true);
+		row.Init();
+		Assert.Equal(160, row.itemWidth, 3);
+		Assert.Equal(90, row.itemHeight, 3);
+	}
+}
