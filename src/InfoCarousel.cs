@@ -24,7 +24,7 @@ public class InfoCarousel : CarouselBase
 		rt.sizeDelta = new Vector2((float)itemWidth, (float)itemHeight);
 
 		var script = item.GetComponent<InfoCarouselItem>();
-		script.InitWithPageData(itemData as InfoData ?? new InfoData("", (string)itemData, "", "", "", "", false, false, false, Calromex.Analytics.Category.LiveTickets), position, this);
+		script.InitWithPageData((InfoData)itemData, position, this);
 		
 		UpdateDimensions();
 	}

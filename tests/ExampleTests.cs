@@ -13,9 +13,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ExampleTests : AppTest {
-	// The settings CMSRequests and ProfanityFilter read once must point at the server stand-in before their first use.
-	public ExampleTests() { Assert.NotNull(Server); }
-
 	static T Example<T>() where T : Component { return new GameObject("Examples").AddComponent<T>(); }
 
 	// What the run printed (Debug.Log and print go to the console).
@@ -156,8 +153,7 @@ public class ExampleTests : AppTest {
 		return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
 	}
 
-	// Frames until done, giving the server's answers real time to arrive.
-	static bool Wait(Func<bool> done, float seconds = 15) { return Engine.RunUntil(() => { Thread.Sleep(5); return done(); }, seconds); }
+	static bool Wait(Func<bool> done, float seconds = 15) { return Engine.RunUntil(done, seconds); }
 
 	// Frames until the console shows the text (printed by any thread); what was printed on the way.
 	static string RunUntilLogged(string text) {

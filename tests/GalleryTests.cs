@@ -13,9 +13,6 @@ using Xunit;
 public class GalleryTests : AppTest {
 	const string Older = "Video_181226_120000_000", Newer = "Video_181226_130000_000";
 
-	// AppTest.Server starts on its first use: start it (and set CMS_URL) before the app first reads the address.
-	public GalleryTests() { Assert.NotNull(Server); }
-
 	// A video as UploadStateController saves it: MyVideoAssets/<name>/ with <name>.mp4, its .jpeg thumbnail (width x 16) and RawJson.json.
 	string MakeVideo(string name, string template, string audio, int thumbWidth, string id = null) {
 		string dir = Path.Combine(Data, "MyVideoAssets", name);

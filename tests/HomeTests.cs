@@ -19,12 +19,7 @@ public class HomeTests : AppTest {
 		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 	}
 
-	// Frames until done, in real time too: the server stand-in's answers arrive on other threads.
-	static bool Until(Func<bool> done, int ms = 15000) {
-		var sw = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && sw.ElapsedMilliseconds < ms && !Engine.QuitRequested) { Engine.Step(); System.Threading.Thread.Sleep(2); }
-		return done();
-	}
+	static bool Until(Func<bool> done) { return Engine.RunUntil(done, 30); }
 
 	static float CenterX(Component c) {
 		var corners = new Vector3[4];

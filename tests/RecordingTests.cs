@@ -28,8 +28,6 @@ public class RecordingTests : AppTest {
 	Listener listener;
 	string Videos { get { return Path.Combine(Data, "MyVideoAssets"); } }
 
-	public RecordingTests() { Assert.NotNull(Server.Url); }   // CMS_URL is set before CMSRequests reads it
-
 	// Home with the counting template chosen as the carousel chooses one, then what GoCountdown runs behind its date check.
 	void GoCountdown() {
 		GoHome();

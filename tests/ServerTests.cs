@@ -15,13 +15,7 @@ public class ServerTests : AppTest {
 	static ContentDownload Cd { get { return ContentDownload.Instance; } }
 	string Db { get { return Path.Combine(Data, "DownloadedIDs.txt"); } }
 
-	// Starts the server (and sets CMS_URL) before CMSRequests first reads it: AppTest's static field is set lazily.
-	public ServerTests() { GC.KeepAlive(Server); }
-
-	// Engine.RunUntil letting real time pass (answers come over loopback HTTP on other threads): 5 ms a frame, up to ~15 s.
-	static bool Until(Func<bool> done) {
-		return Engine.RunUntil(() => { if (done()) return true; Thread.Sleep(5); return false; }, 100);
-	}
+	static bool Until(Func<bool> done) { return Engine.RunUntil(done, 30); }
 
 	// Steps the engine until the call's callback (maybe on a RestSharp thread) has answered.
 	static T Answer<T>(Action<Action<T>> call) {

@@ -11,9 +11,6 @@ using Xunit;
 public class ShareTests : AppTest {
 	const string Url = "http://127.0.0.1/r/58c3c0de00000000000000aa";
 
-	// AppTest.Server starts on its first use: start it (and set CMS_URL) before the app first reads the address.
-	public ShareTests() { Assert.NotNull(Server); }
-
 	// Home with one saved video (MyVideoAssets/<name>/ as UploadStateController writes it) that has reached the server, then the gallery.
 	GalleryCarouselItem OpenGalleryWithAVideo() {
 		string dir = Path.Combine(Data, "MyVideoAssets", "Video_181226_120000_000");
