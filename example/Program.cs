@@ -1,4 +1,4 @@
-// The start, playing Unity's part: dotnet run --project example [-- <ComponentName>] [--data <folder>] [--seconds N] [--click "<label>"]...
+// The start, playing Unity's part: dotnet run --project example [-- <ComponentName>] [--data <folder>] [--seconds N] [--click "<label>"]... [--call <Method>]...
 // Resets the engine (persistentDataPath = the data folder, default ./data; dataPath = this program's folder), starts the
 // content-server stand-in in-process when CMS_URL is not set, builds the scene (or puts the named component alone on a
 // GameObject "Examples"), runs frames until Application.Quit() or the time limit, and prints the active objects and texts.
@@ -16,11 +16,13 @@ static class Program {
 		string component = null, data = "data";
 		float seconds = 30f;
 		var clicks = new List<string>();
+		var calls = new List<string>();
 		for (int i = 0; i < args.Length; i++) {
 			switch (args[i]) {
 			case "--data": data = args[++i]; break;
 			case "--seconds": seconds = float.Parse(args[++i], CultureInfo.InvariantCulture); break;
 			case "--click": clicks.Add(args[++i]); break;
+			case "--call": calls.Add(args[++i]); break;
 			default: component = args[i]; break;
 			}
 		}
@@ -53,6 +55,11 @@ static class Program {
 			root.AddComponent(type);
 		}
 		foreach (string label in clicks) Engine.ClickGui(label);
+		if (calls.Count > 0) {
+			// After a second, each named method is called once, as a button wired to it in the scene would.
+			Engine.Run(1);
+			foreach (string method in calls) root.SendMessage(method);
+		}
 		Engine.Run(seconds);
 
 		Console.WriteLine("--- Screen after " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s" + (Engine.QuitRequested ? " (quit)" : ""));
