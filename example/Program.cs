@@ -10,7 +10,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-static class Program {
+public static class Program {
 
 	static int Main(string[] args) {
 		string component = null, data = "data";
@@ -31,12 +31,7 @@ static class Program {
 
 		CmsServer server = null;
 		if (Environment.GetEnvironmentVariable("CMS_URL") == null) {
-			server = CmsServer.Start();
-			Environment.SetEnvironmentVariable("CMS_URL", server.Url);
-			Environment.SetEnvironmentVariable("PROFANITY_URL", server.Url + "files/profanity_list.json");
-			Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", server.Url + "files/sample_video.mp4");
-			Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", server.Url + "files/TestAudio.wav");
-			Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", server.Url + "files/TestVideo.mp4");
+			server = StartServer();
 			Console.WriteLine("Content server stand-in at " + server.Url);
 		}
 
@@ -66,6 +61,17 @@ static class Program {
 		Print(root.transform, 0);
 		if (server != null) server.Stop();
 		return 0;
+	}
+
+	// The content-server stand-in on a free loopback port, with every address setting pointed at it.
+	public static CmsServer StartServer() {
+		CmsServer s = CmsServer.Start();
+		Environment.SetEnvironmentVariable("CMS_URL", s.Url);
+		Environment.SetEnvironmentVariable("PROFANITY_URL", s.Url + "files/profanity_list.json");
+		Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", s.Url + "files/sample_video.mp4");
+		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", s.Url + "files/TestAudio.wav");
+		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", s.Url + "files/TestVideo.mp4");
+		return s;
 	}
 
 	static void Print(Transform t, int depth) {

@@ -10,7 +10,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public abstract class AppTest : IDisposable {
-	protected static readonly CmsServer Server = StartServer();
+	protected static readonly CmsServer Server = Program.StartServer();
 	protected readonly string Data;
 
 	// Explicit, so the server is started and the settings set before the first test's code runs.
@@ -34,16 +34,6 @@ public abstract class AppTest : IDisposable {
 
 	public void Dispose() {
 		try { Directory.Delete(Data, true); } catch (IOException) { }
-	}
-
-	static CmsServer StartServer() {
-		CmsServer s = CmsServer.Start();
-		Environment.SetEnvironmentVariable("CMS_URL", s.Url);
-		Environment.SetEnvironmentVariable("PROFANITY_URL", s.Url + "files/profanity_list.json");
-		Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", s.Url + "files/sample_video.mp4");
-		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", s.Url + "files/TestAudio.wav");
-		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", s.Url + "files/TestVideo.mp4");
-		return s;
 	}
 
 	// The scene, with the intro video's end (LoadingStateController.Init and its date check, which ends the app)
