@@ -143,13 +143,9 @@ public static class MainScene {
 		menu.bottomRightAnchor.transform.localPosition = new Vector3(Screen.width / 2, -Screen.height / 2, 0);
 		menu.menuView = Off(Obj("MenuView", menu.transform, typeof(Image)));
 		menu.tipsButton = Btn("TipsButton", menu.transform, menu.GoTips, "Tips & Tricks").GetComponent<Button>();
-		menu.tipsImage = Obj("Icon", menu.tipsButton.transform, typeof(Image)).GetComponent<Image>();
 		menu.aboutButton = Btn("AboutButton", menu.transform, menu.GoAbout, "About").GetComponent<Button>();
-		menu.aboutImage = Obj("Icon", menu.aboutButton.transform, typeof(Image)).GetComponent<Image>();
 		menu.xfButton = Btn("ExclusivesButton", menu.transform, menu.GoExclusives, "Exclusives").GetComponent<Button>();
-		menu.xfImage = Obj("Icon", menu.xfButton.transform, typeof(Image)).GetComponent<Image>();
 		menu.tcButton = Btn("TCButton", menu.transform, menu.GoTCs, "Terms & Conditions").GetComponent<Button>();
-		menu.tcImage = Obj("Icon", menu.tcButton.transform, typeof(Image)).GetComponent<Image>();
 		menu.versionText = Txt("VersionText", menu.menuView.transform);
 		menu.closeButton = Btn("CloseButton", menu.transform, menu.GoBack);
 

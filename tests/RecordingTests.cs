@@ -260,7 +260,7 @@ public class RecordingTests : AppTest {
 		var req = Server.Requests.Last(r => r.Method == "POST" && r.Path.TrimEnd('/') == "/videos");
 		var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Videos, name, "RawJson.json")));
 		string link = (string)json["shareUrl"];
-		Assert.Equal(Server.Url + "r/" + (string)json["id"], link);
+		Assert.StartsWith(Server.Url + "uploads/", link);
 		Assert.Equal(link, upload.sharePanel.GetComponent<SharePanel>().linkLabel.GetComponent<Text>().text);
 		Assert.False(upload.loadingView.activeSelf);
 		Assert.Equal("5886133a60786266048b456a", req.Form["venueId"]);

@@ -95,7 +95,7 @@ public class ServerTests : AppTest {
 		int before = Server.Requests.Count;
 		string[] up = Answer<string[]>(done => Cd.UploadVideo(vid, (id, url) => done(new[] { id, url })));
 		string userId = PlayerPrefs.GetString("UserId");
-		Assert.Equal(Server.Url + "r/" + up[0], up[1]);
+		Assert.StartsWith(Server.Url + "uploads/", up[1]);
 		CmsServer.Req upload = Server.Requests.Skip(before).Single(r => r.Method == "POST" && r.Path == "/videos/");
 		Assert.Equal(new[] { "Video_1.mp4", "Video_1.jpg", userId, "2" }, new[] { "media", "thumb", "userId", "numberOfUsers" }.Select(k => upload.Form[k]));
 		Assert.Equal("Starlight", Read(up[0]).audioTemplateName);

@@ -12,7 +12,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 
-public class CmsServer : IDisposable {
+public class CmsServer {
 	/// <summary>One request received: method, path with query, form fields (a file field gives its file name).</summary>
 	public record Req(string Method, string Path, Dictionary<string, string> Form);
 
@@ -29,14 +29,14 @@ public class CmsServer : IDisposable {
 	List<JObject> videos;
 	HttpListener listener;
 
-	public static CmsServer Start(int port = 0, string dataDir = null) {
+	public static CmsServer Start(int port = 0) {
 		if (port == 0) {
 			TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
 			port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
 		}
-		CmsServer s = new CmsServer { Url = "http://127.0.0.1:" + port + "/", DataDir = dataDir ?? Path.Combine(AppContext.BaseDirectory, "data") };
+		CmsServer s = new CmsServer { Url = "http://127.0.0.1:" + port + "/", DataDir = Path.Combine(AppContext.BaseDirectory, "data") };
 		s.RuntimeDir = Path.Combine(Path.GetTempPath(), "cms-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(s.RuntimeDir);
 		foreach (string f in Directory.GetFiles(s.DataDir, "*.json"))
@@ -54,8 +54,6 @@ public class CmsServer : IDisposable {
 		listener.Close();
 		Directory.Delete(RuntimeDir, true);
 	}
-
-	public void Dispose() { Stop(); }
 
 	void Loop() {
 		while (true) {
@@ -76,7 +74,7 @@ public class CmsServer : IDisposable {
 		string[] p = q.Url.AbsolutePath.Trim('/').Split('/');
 		bool get = q.HttpMethod == "GET", post = q.HttpMethod == "POST";
 		lock (this) {
-			JObject video = p.Length > 1 && (p[0] == "videos" || p[0] == "r") ? videos.FirstOrDefault(v => (string)v["id"] == p[1]) : null;
+			JObject video = p.Length > 1 && p[0] == "videos" ? videos.FirstOrDefault(v => (string)v["id"] == p[1]) : null;
 			switch (p[0]) {
 			case "venues": case "audiotemplates": case "videotemplates": case "versions":
 				if (get && p.Length == 1) { Json(c, seed[p[0]]); return; }
@@ -84,9 +82,6 @@ public class CmsServer : IDisposable {
 			case "files": case "bundles": case "uploads":
 				string dir = p[0] == "files" ? Path.Combine(DataDir, "files") : p[0] == "bundles" ? Path.Combine(AppContext.BaseDirectory, "bundles") : RuntimeDir;
 				if (get && p.Length == 2 && File.Exists(Path.Combine(dir, p[1]))) { SendFile(c, Path.Combine(dir, p[1])); return; }
-				break;
-			case "r":
-				if (get && video != null) { c.Response.Redirect((string)video["videoUrl"]); return; }
 				break;
 			case "devices":
 				if (post && p.Length == 1 && F("deviceToken") != null) {
@@ -116,7 +111,7 @@ public class CmsServer : IDisposable {
 					if (get) { Json(c, video); return; }
 					if ((string)video["userId"] != F("userId")) { Error(c, 403, "Video belongs to another user"); return; }
 					if (p[2] == "ontv") {
-						video["onTv"] = bool.TryParse(F("onTv"), out bool onTv) && onTv;
+						video["onTv"] = bool.Parse(F("onTv"));
 						video["userContact"] = F("userContact");
 						Json(c, video);
 						return;
@@ -146,10 +141,10 @@ public class CmsServer : IDisposable {
 			v[f.Key == "media" ? "videoUrl" : "placeholderWeb"] = Url + "uploads/" + name;
 		}
 		v["id"] = id;
-		v["numberOfUsers"] = long.TryParse(form.GetValueOrDefault("numberOfUsers"), out long n) ? n : 1;
-		v["onTv"] = bool.TryParse(form.GetValueOrDefault("onTv"), out bool onTv) && onTv;
+		v["numberOfUsers"] = long.Parse(form["numberOfUsers"]);
+		v["onTv"] = bool.Parse(form["onTv"]);
 		v["hot"] = false;
-		v["shortUrl"] = Url + "r/" + id;
+		v["shortUrl"] = v["videoUrl"];   // the link that is shared: here the video itself
 		v["audioTemplateName"] = seed["audiotemplates"]["audioTemplates"].FirstOrDefault(t => (string)t["id"] == form.GetValueOrDefault("audioTemplateId"))?["title"];
 		v["videoTemplateName"] = seed["videotemplates"]["videoTemplates"].FirstOrDefault(t => (string)t["id"] == form.GetValueOrDefault("videoTemplateId"))?["title"];
 		videos.Add(v);
@@ -171,7 +166,7 @@ public class CmsServer : IDisposable {
 				if (file.Success) files[name] = Encoding.Latin1.GetBytes(value);
 				form[name] = file.Success ? file.Groups[1].Value : Encoding.UTF8.GetString(Encoding.Latin1.GetBytes(value));
 			}
-		} else if (!body.StartsWith("{")) {
+		} else {
 			foreach (string pair in body.Split('&', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] kv = pair.Split('=', 2);
 				form[WebUtility.UrlDecode(kv[0])] = WebUtility.UrlDecode(kv.Length > 1 ? kv[1] : "");

@@ -1,11 +1,10 @@
-// Stand-in for the app's content server: starts CmsServer on 127.0.0.1:<argv[0] or CMS_PORT, default a free port> [seed folder = argv[1]] and runs until killed.
+// Stand-in for the app's content server: starts CmsServer on 127.0.0.1:<argv[0], default a free port> and runs until killed.
 using System;
 using System.Threading;
 
 class Program {
 	static void Main(string[] args) {
-		int port = int.Parse(args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("CMS_PORT") ?? "0");
-		CmsServer server = CmsServer.Start(port, args.Length > 1 ? args[1] : null);
+		CmsServer server = CmsServer.Start(args.Length > 0 ? int.Parse(args[0]) : 0);
 		Console.WriteLine("listening on " + server.Url);
 		Thread.Sleep(Timeout.Infinite);
 	}

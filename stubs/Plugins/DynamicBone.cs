@@ -2,5 +2,4 @@
 using UnityEngine;
 
 public class DynamicBone : MonoBehaviour {
-	public Transform m_Root;
 }

@@ -2,7 +2,7 @@
 using UnityEngine;
 
 public class FrostEffect : MonoBehaviour {
-	public float FrostAmount = 0.5f, EdgeSharpness = 1f, minFrost, maxFrost = 1f, seethroughness = 0.2f, distortion = 0.1f;
+	public float FrostAmount, EdgeSharpness, minFrost, maxFrost, seethroughness, distortion;
 	public Texture2D Frost, FrostNormals;
 	public Shader Shader;
 	Material material;

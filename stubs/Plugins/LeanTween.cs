@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.UI;
 
 public enum LeanTweenType { linear, easeInSine, easeOutSine, easeInOutSine }
 
@@ -13,7 +12,6 @@ public class LTDescr {
 	internal Kind kind;
 	internal RectTransform rect;
 	internal CanvasGroup group;
-	internal Graphic graphic;
 	internal CanvasRenderer canvasRenderer;
 	internal Vector3 from, to;
 	internal float time, delay, passed;
@@ -33,7 +31,7 @@ public class LTDescr {
 	public LTDescr setOnStart(Action a) { onStart = a; return this; }
 	public LTDescr setOnUpdate(Action<float> a) { onUpdateFloat = a; return this; }
 	public LTDescr setOnUpdate(Action<Vector2> a) { onUpdateVec2 = a; return this; }
-	public LTDescr setOnUpdateVector2(Action<Vector2> a) { onUpdateVec2 = a; return this; }
+	public LTDescr setOnUpdateVector2(Action<Vector2> a) { return setOnUpdate(a); }
 	public LTDescr setOnComplete(Action a) { onComplete = a; return this; }
 	public LTDescr setOnComplete(Action<object> a) { onCompleteObj = a; return this; }
 	public LTDescr setOnCompleteParam(object p) { completeParam = p; return this; }
@@ -64,7 +62,7 @@ public class LTDescr {
 		switch (kind) {
 		case Kind.Move: from = rect.anchoredPosition; break;
 		case Kind.MoveY: from = new Vector3(rect.anchoredPosition.y, 0f, 0f); break;
-		case Kind.Alpha: from = new Vector3(canvasRenderer ? canvasRenderer.GetAlpha() : graphic ? graphic.color.a : group ? group.alpha : 1f, 0f, 0f); break;
+		case Kind.Alpha: from = new Vector3(canvasRenderer.GetAlpha(), 0f, 0f); break;
 		case Kind.AlphaCanvas: from = new Vector3(group.alpha, 0f, 0f); break;
 		}
 	}
@@ -73,11 +71,7 @@ public class LTDescr {
 		switch (kind) {
 		case Kind.Move: rect.anchoredPosition = new Vector2(v.x, v.y); break;
 		case Kind.MoveY: rect.anchoredPosition = new Vector2(rect.anchoredPosition.x, v.x); break;
-		case Kind.Alpha:
-			if (canvasRenderer) canvasRenderer.SetAlpha(v.x);
-			else if (graphic) { Color c = graphic.color; c.a = v.x; graphic.color = c; }
-			else if (group) group.alpha = v.x;
-			break;
+		case Kind.Alpha: canvasRenderer.SetAlpha(v.x); break;
 		case Kind.AlphaCanvas: group.alpha = v.x; break;
 		}
 		if (onUpdateFloat != null) onUpdateFloat(v.x);
@@ -141,10 +135,8 @@ public class LeanTween {
 
 	public static LTDescr alpha(RectTransform rect, float to, float time) {
 		LTDescr t = Add(rect.gameObject, LTDescr.Kind.Alpha, Vector3.zero, new Vector3(to, 0f, 0f), time);
-		// The object's CanvasRenderer alpha (the one the app resets with SetAlpha), else its Graphic's colour, else its CanvasGroup.
+		// The object's CanvasRenderer alpha (the one the app resets with SetAlpha).
 		t.canvasRenderer = rect.GetComponent<CanvasRenderer>();
-		t.graphic = rect.GetComponent<Graphic>();
-		t.group = rect.GetComponent<CanvasGroup>();
 		return t;
 	}
 

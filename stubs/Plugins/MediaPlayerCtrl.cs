@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class MediaPlayerCtrl : MonoBehaviour {
 	public enum MEDIAPLAYER_STATE { NOT_READY, READY, END, PLAYING, PAUSED, STOPPED, ERROR }
-	public enum MEDIAPLAYER_ERROR { MEDIA_ERROR_NOT_VALID_FOR_PROGRESSIVE_PLAYBACK = 200, MEDIA_ERROR_IO = -1004, MEDIA_ERROR_MALFORMED = -1007, MEDIA_ERROR_UNKNOWN = 1 }
+	public enum MEDIAPLAYER_ERROR { MEDIA_ERROR_IO = -1004, MEDIA_ERROR_UNKNOWN = 1 }
 
 	public string m_strFileName;
 	public Action OnReady, OnVideoFirstFrameReady, OnEnd;

@@ -1,11 +1,9 @@
 // Stand-in for the OneSignal push SDK: Init registers the device, ids are derived from the device id, PostNotification logs and answers with the new notification's id; MiniJSON hands on to Newtonsoft.Json.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 public class OneSignal {
@@ -39,16 +37,5 @@ public class OneSignal {
 namespace OneSignalPush.MiniJSON {
 	public static class Json {
 		public static string Serialize(object obj) { return JsonConvert.SerializeObject(obj); }
-
-		public static object Deserialize(string json) { return json == null ? null : Plain(JToken.Parse(json)); }
-
-		static object Plain(JToken t) {
-			switch (t.Type) {
-			case JTokenType.Object: return ((JObject)t).Properties().ToDictionary(p => p.Name, p => Plain(p.Value));
-			case JTokenType.Array: return t.Select(Plain).ToList();
-			case JTokenType.Null: return null;
-			default: return ((JValue)t).Value;
-			}
-		}
 	}
 }

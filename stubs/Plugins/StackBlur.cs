@@ -3,6 +3,5 @@ using UnityEngine;
 
 namespace StackBlur {
 	public class BlurEffect : MonoBehaviour {
-		public int radius = 10;
 	}
 }

@@ -21,15 +21,15 @@ public class iTween : MonoBehaviour {
 		iTween t = target.AddComponent<iTween>();
 		t.from = (Vector2)args["from"];
 		t.to = (Vector2)args["to"];
-		if (args.ContainsKey("time")) t.time = System.Convert.ToSingle(args["time"]);
-		if (args.ContainsKey("easetype")) t.ease = (EaseType)args["easetype"];
+		t.time = System.Convert.ToSingle(args["time"]);
+		t.ease = (EaseType)args["easetype"];
 		t.onUpdate = (string)args["onupdate"];
 	}
 
 	void Update() {
 		passed += Time.deltaTime;
 		float k = time <= 0f ? 1f : Mathf.Min(passed / time, 1f);
-		if (onUpdate != null) gameObject.SendMessage(onUpdate, from + (to - from) * Ease(k));
+		gameObject.SendMessage(onUpdate, from + (to - from) * Ease(k));
 		if (k >= 1f) Destroy(this);
 	}
 

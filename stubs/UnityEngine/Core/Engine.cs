@@ -214,8 +214,6 @@ namespace UnityEngine {
 				if (go.tr.parentT != null) go.tr.parentT.children.Remove(go.tr);
 				go.tr.parentT = null;
 				Kill(go, true);
-			} else if (o is Transform) {
-				Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
 			} else if (o is Component c) {
 				if (c is MonoBehaviour mb) {
 					if (mb.running) { mb.running = false; Call(mb, "OnDisable"); }
@@ -273,7 +271,6 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		internal bool done = true;
 		public bool isDone { get { return done; } }
-		public float progress { get { return done ? 1 : 0; } }
 	}
 
 	// A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what it waits for.

@@ -10,16 +10,14 @@ using Newtonsoft.Json.Linq;
 namespace UnityEngine {
 	public sealed class Debug {
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { Console.WriteLine("Exception: " + exception); }
 	}
 
 	public enum RuntimePlatform { Android = 11 }
-	public enum UserAuthorization { WebCam = 1, Microphone = 2 }
+	public enum UserAuthorization { WebCam = 1 }
 
 	public sealed class Application {
 		public static string persistentDataPath { get; internal set; }
@@ -28,7 +26,6 @@ namespace UnityEngine {
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 		public static bool isEditor { get { return false; } }
 		public static bool isShowingSplashScreen { get { return false; } }
-		public static string version { get { return "1.0"; } }
 		public static void OpenURL(string url) { Debug.Log("OpenURL: " + url); Engine.OpenedUrls.Add(url); }
 		public static void Quit() { Debug.Log("Application.Quit"); Engine.QuitRequested = true; }
 		public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { return new AsyncOperation(); }
@@ -55,8 +52,6 @@ namespace UnityEngine {
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetString(string key, string value) { Set(key, value); }
 		public static bool HasKey(string key) { return prefs.ContainsKey(key); }
-		public static void DeleteKey(string key) { prefs.Remove(key); Save(); }
-		public static void DeleteAll() { prefs.Clear(); Save(); }
 		public static void Save() { File.WriteAllText(File_, JsonConvert.SerializeObject(prefs, Formatting.Indented)); }
 	}
 
@@ -79,7 +74,7 @@ namespace UnityEngine {
 		public const int SystemSetting = -2;
 	}
 
-	public enum KeyCode { None = 0, F = 102 }
+	public enum KeyCode { F = 102 }
 	public sealed class Input {
 		public static bool GetKeyUp(KeyCode key) { return false; }
 	}
@@ -97,7 +92,6 @@ namespace UnityEngine {
 
 	public sealed class JsonUtility {
 		public static T FromJson<T>(string json) { return JsonConvert.DeserializeObject<T>(json); }
-		public static string ToJson(object obj) { return JsonConvert.SerializeObject(obj); }
 	}
 
 	public sealed class GUILayoutOption { }

@@ -9,7 +9,7 @@ namespace UnityEngine {
 		internal Vector3 lp, ls = new Vector3(1, 1, 1);
 		internal Quaternion lr = Quaternion.identity;
 
-		public Transform parent { get { return parentT; } set { SetParent(value, true); } }
+		public Transform parent { get { return parentT; } }
 		public int childCount { get { return children.Count; } }
 		public Transform GetChild(int index) { return children[index]; }
 		public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }

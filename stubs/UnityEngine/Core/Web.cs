@@ -100,10 +100,8 @@ namespace UnityEngine {
 		public T Call<T>(string methodName, params object[] args) { return Convert<T>(Invoke(methodName, args)); }
 		public T GetStatic<T>(string fieldName) {
 			FieldInfo f = cls.GetField(fieldName, Any);
-			if (f != null) return Convert<T>(f.GetValue(null));
-			PropertyInfo p = cls.GetProperty(fieldName, Any);
-			if (p == null) throw new Exception("java.lang.NoSuchFieldError: " + fieldName);
-			return Convert<T>(p.GetValue(null));
+			if (f == null) throw new Exception("java.lang.NoSuchFieldError: " + fieldName);
+			return Convert<T>(f.GetValue(null));
 		}
 		public void Dispose() { }
 	}

@@ -11,9 +11,7 @@ namespace UnityEngine {
 
 	public struct AnimatorStateInfo {
 		public int shortNameHash { get; internal set; }
-		public int fullPathHash { get { return shortNameHash; } }
 		public float normalizedTime { get; internal set; }
-		public float length { get; internal set; }
 		public bool IsName(string name) { return Animator.StringToHash(name) == shortNameHash; }
 	}
 
@@ -24,7 +22,6 @@ namespace UnityEngine {
 		Dictionary<string, object> parameters = new Dictionary<string, object>();
 		int stateHash;
 		float time;
-		public float speed { get; set; } = 1;
 		public Animator() {
 			all.Add(this);
 			if (ticker == null || !Engine.routines.Contains(ticker)) Engine.routines.Add(ticker = new Coroutine(null, Tick()));
@@ -32,7 +29,7 @@ namespace UnityEngine {
 		static IEnumerator Tick() {
 			while (true) {
 				all.RemoveAll(a => a.destroyed);
-				foreach (Animator a in all.ToArray()) if (a.isActiveAndEnabled && a.gameObject.live) a.time += Time.deltaTime * a.speed;
+				foreach (Animator a in all.ToArray()) if (a.isActiveAndEnabled && a.gameObject.live) a.time += Time.deltaTime;
 				yield return null;
 			}
 		}
@@ -42,52 +39,36 @@ namespace UnityEngine {
 			return (int)h;
 		}
 		public double GetTime() { return time; }
-		public void SetTime(double t) { time = (float)t; }
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { shortNameHash = stateHash, normalizedTime = time, length = 1 }; }
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { shortNameHash = stateHash, normalizedTime = time }; }
 		public void Play(int stateNameHash, int layer, float normalizedTime) { stateHash = stateNameHash; if (!float.IsNegativeInfinity(normalizedTime)) time = normalizedTime; }
-		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); }
-		public void Update(float deltaTime) { time += deltaTime * speed; }
+		public void Update(float deltaTime) { time += deltaTime; }
 		public void Rebind() { parameters.Clear(); stateHash = 0; time = 0; }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && v is bool && (bool)v; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public float GetFloat(string name) { object v; return parameters.TryGetValue(name, out v) && v is float ? (float)v : 0; }
-		public void SetInteger(string name, int value) { parameters[name] = value; }
-		public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) && v is int ? (int)v : 0; }
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters.Remove(name); }
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject {
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex, AnimatorControllerPlayable controller) { }
 	}
 
 	public sealed class AnimationClip : Object {
-		public float length { get; set; }
 		// No curves here: sampling changes nothing.
 		public void SampleAnimation(GameObject go, float time) { }
 	}
 
 	public sealed class AnimationState {
-		public string name { get; internal set; }
-		public AnimationClip clip { get; internal set; }
 		public float time { get; set; }
-		public float speed { get; set; } = 1;
 		public bool enabled { get; set; }
-		public float length { get { return clip != null ? clip.length : 0; } }
 	}
 
 	// Legacy animation: one state per clip (the default clip), keyed by the clip's name.
 	public sealed class Animation : Behaviour {
 		Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
 		public AnimationClip clip { get; set; }
-		public bool isPlaying { get { foreach (AnimationState s in states.Values) if (s.enabled) return true; return false; } }
 		public AnimationState this[string name] {
 			get {
 				AnimationState s;
-				if (!states.TryGetValue(name, out s) && clip != null && clip.name == name) states[name] = s = new AnimationState { name = name, clip = clip };
+				if (!states.TryGetValue(name, out s) && clip != null && clip.name == name) states[name] = s = new AnimationState();
 				return s;
 			}
 		}

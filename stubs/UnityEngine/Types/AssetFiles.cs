@@ -29,7 +29,7 @@ namespace UnityEngine {
 			else if (type == typeof(AudioMixer)) o = AudioMixer.FromJson(name, text);
 			else if (type == typeof(Material)) o = MaterialFrom(text);
 			else if (type == typeof(Mesh)) o = MeshFrom(text);
-			else if (type == typeof(TextAsset)) o = new TextAsset { text = text ?? "", bytes = bytes ?? new byte[0] };
+			else if (type == typeof(TextAsset)) o = new TextAsset { text = text ?? "" };
 			else o = (Object)Activator.CreateInstance(type, true);
 			o.name = name;
 			return o;
@@ -56,14 +56,13 @@ namespace UnityEngine {
 			return m;
 		}
 
-		// {"vertices":[[x,y,z],...],"normals":[...],"uv":[[u,v],...],"uv2":[...],"triangles":[0,1,2,...]}
+		// {"vertices":[[x,y,z],...],"uv":[[u,v],...],"uv2":[...],"triangles":[0,1,2,...]}
 		static Mesh MeshFrom(string json) {
 			Mesh m = new Mesh();
 			if (json == null) return m;
 			JObject o = JObject.Parse(json);
 			Func<string, JArray> arr = k => o[k] as JArray ?? new JArray();
 			m.vertices = Array.ConvertAll(arr("vertices").ToArray(), t => new Vector3(F(t, 0), F(t, 1), F(t, 2)));
-			m.normals = Array.ConvertAll(arr("normals").ToArray(), t => new Vector3(F(t, 0), F(t, 1), F(t, 2)));
 			m.uv = Array.ConvertAll(arr("uv").ToArray(), t => new Vector2(F(t, 0), F(t, 1)));
 			m.uv2 = Array.ConvertAll(arr("uv2").ToArray(), t => new Vector2(F(t, 0), F(t, 1)));
 			m.triangles = Array.ConvertAll(arr("triangles").ToArray(), t => (int)t);

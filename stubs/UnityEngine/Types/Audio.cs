@@ -6,25 +6,22 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine {
 	public sealed class AudioClip : Object {
-		public int samples { get; private set; }
-		public int frequency { get; private set; }
-		public int channels { get; private set; }
-		public float length { get { return frequency > 0 ? (float)samples / frequency : 0; } }
+		public float length { get; private set; }
 		internal AudioClip() { }
 		// Reads the "fmt " and "data" chunks of a RIFF/WAVE file.
 		internal static AudioClip FromWav(byte[] d) {
 			AudioClip clip = new AudioClip();
 			if (d == null || d.Length < 12 || Encoding.ASCII.GetString(d, 0, 4) != "RIFF" || Encoding.ASCII.GetString(d, 8, 4) != "WAVE") return clip;
-			int bits = 16;
+			int bits = 16, channels = 0, frequency = 0;
 			for (int i = 12; i + 8 <= d.Length;) {
 				string id = Encoding.ASCII.GetString(d, i, 4);
 				int size = BitConverter.ToInt32(d, i + 4);
 				if (id == "fmt " && i + 24 <= d.Length) {
-					clip.channels = BitConverter.ToInt16(d, i + 10);
-					clip.frequency = BitConverter.ToInt32(d, i + 12);
+					channels = BitConverter.ToInt16(d, i + 10);
+					frequency = BitConverter.ToInt32(d, i + 12);
 					bits = BitConverter.ToInt16(d, i + 22);
-				} else if (id == "data" && clip.channels > 0 && bits > 0) {
-					clip.samples = Math.Min(size, d.Length - i - 8) / (clip.channels * bits / 8);
+				} else if (id == "data" && channels > 0 && bits > 0 && frequency > 0) {
+					clip.length = (float)(Math.Min(size, d.Length - i - 8) / (channels * bits / 8)) / frequency;
 				}
 				i += 8 + size + (size & 1);
 			}

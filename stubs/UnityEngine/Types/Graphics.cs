@@ -1,11 +1,9 @@
 // Part of the Unity engine stand-in: textures, sprites, materials, meshes, renderers, cameras, fonts and other plain-state graphics types (nothing is drawn).
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.Compression;
 
 namespace UnityEngine {
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, DXT1 = 10, DXT5 = 12 }
+	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, DXT5 = 12 }
 
 	public class Texture : Object {
 		internal int w, h;
@@ -15,15 +13,14 @@ namespace UnityEngine {
 
 	public sealed class Texture2D : Texture {
 		Color[] pixels;
-		public TextureFormat format { get; private set; }
 		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; }
 
 		// Reads the size from the PNG IHDR or the JPEG SOF header; the pixels themselves are not decoded.
 		public bool LoadImage(byte[] data) {
 			if (data == null) return false;
 			if (data.Length >= 24 && data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G') {
-				w = BigEndian(data, 16, 4); h = BigEndian(data, 20, 4); format = TextureFormat.ARGB32; pixels = null;
+				w = BigEndian(data, 16, 4); h = BigEndian(data, 20, 4); pixels = null;
 				return true;
 			}
 			if (data.Length < 4 || data[0] != 0xFF || data[1] != 0xD8) return false;
@@ -32,7 +29,7 @@ namespace UnityEngine {
 				int m = data[i + 1];
 				if (m == 0xFF || m == 0x01 || (m >= 0xD0 && m <= 0xD9)) { i += 2; continue; }
 				if (m >= 0xC0 && m <= 0xCF && m != 0xC4 && m != 0xC8 && m != 0xCC) {
-					h = BigEndian(data, i + 5, 2); w = BigEndian(data, i + 7, 2); format = TextureFormat.RGB24; pixels = null;
+					h = BigEndian(data, i + 5, 2); w = BigEndian(data, i + 7, 2); pixels = null;
 					return true;
 				}
 				i += 2 + BigEndian(data, i + 2, 2);
@@ -53,48 +50,14 @@ namespace UnityEngine {
 					if (destX + x < w && destY + y < h) c[(destY + y) * w + destX + x] = Color.black;
 			pixels = c;
 		}
-
-		// A real PNG (8-bit RGBA) of the texture's size and pixels.
-		public byte[] EncodeToPNG() {
-			Color[] c = GetPixels();
-			MemoryStream raw = new MemoryStream();
-			for (int y = h - 1; y >= 0; y--) {
-				raw.WriteByte(0);
-				for (int x = 0; x < w; x++) { Color p = c[y * w + x]; foreach (float f in new[] { p.r, p.g, p.b, p.a }) raw.WriteByte((byte)Math.Round(Mathf.Clamp01(f) * 255)); }
-			}
-			MemoryStream z = new MemoryStream();
-			using (ZLibStream zs = new ZLibStream(z, CompressionLevel.Optimal, true)) raw.WriteTo(zs);
-			MemoryStream png = new MemoryStream();
-			png.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
-			byte[] ihdr = new byte[13];
-			PutInt(ihdr, 0, w); PutInt(ihdr, 4, h); ihdr[8] = 8; ihdr[9] = 6;
-			Chunk(png, "IHDR", ihdr); Chunk(png, "IDAT", z.ToArray()); Chunk(png, "IEND", new byte[0]);
-			return png.ToArray();
-		}
-		static void PutInt(byte[] b, int at, int v) { b[at] = (byte)(v >> 24); b[at + 1] = (byte)(v >> 16); b[at + 2] = (byte)(v >> 8); b[at + 3] = (byte)v; }
-		static void Chunk(Stream s, string type, byte[] data) {
-			byte[] head = new byte[8];
-			PutInt(head, 0, data.Length);
-			for (int i = 0; i < 4; i++) head[4 + i] = (byte)type[i];
-			uint crc = 0xFFFFFFFF;
-			for (int i = 4; i < 8 + data.Length; i++) {
-				crc ^= i < 8 ? head[i] : data[i - 8];
-				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? 0xEDB88320 ^ (crc >> 1) : crc >> 1;
-			}
-			byte[] tail = new byte[4];
-			PutInt(tail, 0, (int)~crc);
-			s.Write(head, 0, 8); s.Write(data, 0, data.Length); s.Write(tail, 0, 4);
-		}
 	}
 
 	public sealed class Sprite : Object {
 		public Texture2D texture { get; private set; }
 		public Rect rect { get; private set; }
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; }
-		public Sprite() { pixelsPerUnit = 100; }
+		public Sprite() { }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) {
-			return new Sprite { texture = texture, rect = rect, pivot = pivot };
+			return new Sprite { texture = texture, rect = rect };
 		}
 	}
 
@@ -102,55 +65,38 @@ namespace UnityEngine {
 		public static Shader Find(string name) { return new Shader { name = name }; }
 	}
 
-	// Properties are kept by name; colours and vectors share storage as in Unity.
+	// Properties are kept by name.
 	public class Material : Object {
 		Dictionary<string, object> props = new Dictionary<string, object>();
-		public Shader shader { get; set; }
 		public int renderQueue { get; set; }
 		internal Material() { renderQueue = 2000; }
-		public Material(Shader shader) : this() { this.shader = shader; }
+		public Material(Shader shader) : this() { }
 		public Material(Material source) {
-			shader = source.shader; renderQueue = source.renderQueue; name = source.name;
+			renderQueue = source.renderQueue; name = source.name;
 			props = new Dictionary<string, object>(source.props);
 		}
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public bool HasProperty(string name) { return props.ContainsKey(name); }
 		public void SetTexture(string name, Texture value) { props[name] = value; }
 		public Texture GetTexture(string name) { object v; return props.TryGetValue(name, out v) ? v as Texture : null; }
 		public void SetFloat(string name, float value) { props[name] = value; }
-		public float GetFloat(string name) { object v; return props.TryGetValue(name, out v) && v is float ? (float)v : 0; }
 		public void SetVector(string name, Vector4 value) { props[name] = value; }
-		public Vector4 GetVector(string name) {
-			object v;
-			if (!props.TryGetValue(name, out v)) return Vector4.zero;
-			if (v is Color) { Color c = (Color)v; return new Vector4(c.r, c.g, c.b, c.a); }
-			return v is Vector4 ? (Vector4)v : Vector4.zero;
-		}
-		public void SetColor(string name, Color value) { props[name] = value; }
-		public Color GetColor(string name) {
-			object v;
-			if (!props.TryGetValue(name, out v)) return Color.clear;
-			if (v is Vector4) { Vector4 c = (Vector4)v; return new Color(c.x, c.y, c.z, c.w); }
-			return v is Color ? (Color)v : Color.clear;
-		}
 	}
 
 	public sealed class Mesh : Object {
-		Vector3[] v = new Vector3[0], n = new Vector3[0];
+		Vector3[] v = new Vector3[0];
 		Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
 		int[] tris = new int[0];
 		public Bounds bounds { get; set; }
 		public Mesh() { }
-		internal Mesh(Mesh m) { v = m.v; n = m.n; uv0 = m.uv0; uv1 = m.uv1; tris = m.tris; bounds = m.bounds; name = m.name + " Instance"; }
+		internal Mesh(Mesh m) { v = m.v; uv0 = m.uv0; uv1 = m.uv1; tris = m.tris; bounds = m.bounds; name = m.name + " Instance"; }
 		public int vertexCount { get { return v.Length; } }
 		// Setting vertices recalculates the bounds, as Unity does.
 		public Vector3[] vertices { get { return (Vector3[])v.Clone(); } set { v = (Vector3[])value.Clone(); RecalculateBounds(); } }
-		public Vector3[] normals { get { return (Vector3[])n.Clone(); } set { n = (Vector3[])value.Clone(); } }
 		public Vector2[] uv { get { return (Vector2[])uv0.Clone(); } set { uv0 = (Vector2[])value.Clone(); } }
 		public Vector2[] uv2 { get { return (Vector2[])uv1.Clone(); } set { uv1 = (Vector2[])value.Clone(); } }
 		public int[] triangles { get { return (int[])tris.Clone(); } set { tris = (int[])value.Clone(); } }
-		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv0 = uvs.ToArray(); else if (channel == 1) uv1 = uvs.ToArray(); }
+		public void SetUVs(int channel, List<Vector2> uvs) { if (channel == 0) uv0 = uvs.ToArray(); }
 		public void RecalculateBounds() { bounds = Bounds.FromPoints(v); }
 	}
 
@@ -168,7 +114,6 @@ namespace UnityEngine {
 		Material[] mats = new Material[0];
 		bool owned;
 		public bool enabled { get; set; } = true;
-		public Material[] sharedMaterials { get { return (Material[])mats.Clone(); } set { mats = (Material[])value.Clone(); owned = false; } }
 		public Material sharedMaterial { get { return mats.Length > 0 ? mats[0] : null; } set { if (mats.Length == 0) mats = new Material[1]; else mats = (Material[])mats.Clone(); mats[0] = value; owned = false; } }
 		// The first read makes instance copies of the shared materials (a blank one when there is none), as Unity does.
 		public Material[] materials {
@@ -180,7 +125,6 @@ namespace UnityEngine {
 				}
 				return (Material[])mats.Clone();
 			}
-			set { mats = (Material[])value.Clone(); owned = true; }
 		}
 		public Material material { get { return materials[0]; } set { sharedMaterial = value; owned = true; } }
 		// World-space box around the mesh of the MeshFilter beside it.
@@ -203,10 +147,7 @@ namespace UnityEngine {
 		public int cullingMask { get; set; } = -1;
 		public float depth { get; set; }
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float fieldOfView { get; set; } = 60f;
-		public bool orthographic { get; set; }
-		public float orthographicSize { get; set; } = 5f;
 		public Camera() { all.Add(this); }
 		// The first enabled camera in the scene tagged MainCamera, else the first enabled one.
 		public static Camera main {
@@ -224,7 +165,7 @@ namespace UnityEngine {
 		public Vector3 WorldToViewportPoint(Vector3 position) {
 			Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
 			float aspect = Screen.height > 0 ? (float)Screen.width / Screen.height : 1;
-			float halfH = orthographic ? orthographicSize : p.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+			float halfH = p.z * (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			if (halfH == 0) return new Vector3(0.5f, 0.5f, p.z);
 			return new Vector3(p.x / (halfH * aspect) * 0.5f + 0.5f, p.y / halfH * 0.5f + 0.5f, p.z);
 		}
@@ -235,7 +176,7 @@ namespace UnityEngine {
 		public static void Blit(Texture source, Material mat) { }
 	}
 
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	public enum FontStyle { Normal }
 
 	public struct CharacterInfo {
 		public int index, size;
@@ -258,7 +199,6 @@ namespace UnityEngine {
 	public sealed class CanvasGroup : Component {
 		public float alpha { get; set; } = 1;
 		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
 	}
 
 	public sealed class CanvasRenderer : Component {
@@ -269,26 +209,21 @@ namespace UnityEngine {
 
 	public class TextAsset : Object {
 		public string text { get; internal set; }
-		public byte[] bytes { get; internal set; }
-		public TextAsset() { text = ""; bytes = new byte[0]; }
+		public TextAsset() { text = ""; }
 	}
 
 	public class ScriptableObject : Object { }
 
 	public class Rigidbody : Component {
 		public bool isKinematic { get; set; }
-		public float mass { get; set; } = 1;
-		public Vector3 velocity { get; set; }
-		// No physics steps here: the force's velocity change over one fixed step (0.02 s) is kept.
-		public void AddForce(Vector3 force) { if (!isKinematic) velocity += force * (0.02f / mass); }
+		// No physics here: a force changes nothing.
+		public void AddForce(Vector3 force) { }
 	}
 
 	public sealed class ParticleSystem : Component {
-		public bool isPlaying { get; private set; }
-		public int particleCount { get; private set; }
-		public void Play(bool withChildren) { foreach (ParticleSystem p in Family(withChildren)) p.isPlaying = true; }
-		public void Stop(bool withChildren) { foreach (ParticleSystem p in Family(withChildren)) p.isPlaying = false; }
-		public void Clear(bool withChildren = true) { foreach (ParticleSystem p in Family(withChildren)) p.particleCount = 0; }
-		IEnumerable<ParticleSystem> Family(bool withChildren) { return withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this }; }
+		// No particles here: playing, stopping and clearing change nothing.
+		public void Play(bool withChildren) { }
+		public void Stop(bool withChildren) { }
+		public void Clear(bool withChildren = true) { }
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine.Events {
 		internal readonly List<Delegate> listeners = new List<Delegate>();
 		// Persistent calls, as a scene or prefab wires them (target, method name): kept by Instantiate, called before the listeners.
 		internal readonly List<KeyValuePair<Object, string>> calls = new List<KeyValuePair<Object, string>>();
-		public void RemoveAllListeners() { listeners.Clear(); }
 		internal void InvokeCalls() {
 			foreach (var c in calls.ToArray()) if (c.Key != null) c.Key.GetType().GetMethod(c.Value, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(c.Key, null);
 		}
@@ -21,13 +20,11 @@ namespace UnityEngine.Events {
 	// Listeners are called in the order added; a listener added during Invoke waits for the next one.
 	public class UnityEvent : UnityEventBase {
 		public void AddListener(UnityAction call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction call) { listeners.Remove(call); }
 		public void Invoke() { InvokeCalls(); foreach (Delegate d in listeners.ToArray()) ((UnityAction)d)(); }
 	}
 
 	public abstract class UnityEvent<T0> : UnityEventBase {
 		public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
 		public void Invoke(T0 arg0) { foreach (Delegate d in listeners.ToArray()) ((UnityAction<T0>)d)(arg0); }
 	}
 }
@@ -41,24 +38,17 @@ namespace UnityEngine.EventSystems {
 	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
 	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
-	public class BaseEventData {
-		public bool used { get; private set; }
-		public void Use() { used = true; }
-	}
+	public class BaseEventData { }
 
 	public class PointerEventData : BaseEventData {
 		public Vector2 position { get; set; }
-		public Vector2 pressPosition { get; set; }
-		public Vector2 delta { get; set; }
 		public bool dragging { get; set; }
-		public GameObject pointerPress { get; set; }
 		public PointerEventData() { }
 	}
 
 	public static class ExecuteEvents {
 		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 		public static EventFunction<IPointerDownHandler> pointerDownHandler { get { return (h, e) => h.OnPointerDown((PointerEventData)e); } }
-		public static EventFunction<IPointerUpHandler> pointerUpHandler { get { return (h, e) => h.OnPointerUp((PointerEventData)e); } }
 		public static EventFunction<IPointerClickHandler> pointerClickHandler { get { return (h, e) => h.OnPointerClick((PointerEventData)e); } }
 		public static EventFunction<IBeginDragHandler> beginDragHandler { get { return (h, e) => h.OnBeginDrag((PointerEventData)e); } }
 		public static EventFunction<IDragHandler> dragHandler { get { return (h, e) => h.OnDrag((PointerEventData)e); } }
@@ -85,11 +75,6 @@ namespace UnityEngine.EventSystems {
 	}
 
 	public abstract class UIBehaviour : MonoBehaviour {
-		protected virtual void Awake() { }
-		protected virtual void OnEnable() { }
-		protected virtual void Start() { }
-		protected virtual void OnDisable() { }
-		protected virtual void OnDestroy() { }
 		public virtual bool IsActive() { return isActiveAndEnabled; }
 	}
 
@@ -99,9 +84,7 @@ namespace UnityEngine.EventSystems {
 namespace UnityEngine.UI {
 	public abstract class Graphic : UIBehaviour {
 		public Color color { get; set; } = Color.white;
-		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
-		public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
 	}
 
 	public abstract class MaskableGraphic : Graphic { }
@@ -110,8 +93,6 @@ namespace UnityEngine.UI {
 		Sprite overrideSpr;
 		public Sprite sprite { get; set; }
 		public Sprite overrideSprite { get { return overrideSpr != null ? overrideSpr : sprite; } set { overrideSpr = value; } }
-		public float fillAmount { get; set; } = 1;
-		public bool preserveAspect { get; set; }
 		// Size of the shown sprite in pixels (100 pixels per unit on a reference canvas of 100).
 		public void SetNativeSize() {
 			Sprite s = overrideSprite;
@@ -121,7 +102,6 @@ namespace UnityEngine.UI {
 
 	public class RawImage : MaskableGraphic {
 		public Texture texture { get; set; }
-		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
 	}
 
 	public class Text : MaskableGraphic {
@@ -135,7 +115,7 @@ namespace UnityEngine.UI {
 	public class Selectable : UIBehaviour {
 		public bool interactable { get; set; } = true;
 		public Graphic targetGraphic { get; set; }
-		public Image image { get { return (targetGraphic != null ? targetGraphic : GetComponent<Graphic>()) as Image; } set { targetGraphic = value; } }
+		public Image image { get { return (targetGraphic != null ? targetGraphic : GetComponent<Graphic>()) as Image; } }
 	}
 
 	public class Button : Selectable, IPointerClickHandler {
@@ -147,14 +127,12 @@ namespace UnityEngine.UI {
 	public class Dropdown : Selectable {
 		public class OptionData {
 			public string text { get; set; }
-			public Sprite image { get; set; }
-			public OptionData() { }
 			public OptionData(string text) { this.text = text; }
 		}
 		public class DropdownEvent : UnityEvent<int> { }
 		int val;
 		public Text captionText { get; set; }
-		public List<OptionData> options { get; set; } = new List<OptionData>();
+		public List<OptionData> options { get; } = new List<OptionData>();
 		public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 		// As Unity: clamped to the options, the caption refreshed, the listeners told; no change when equal or empty.
 		public int value {
@@ -173,17 +151,12 @@ namespace UnityEngine.UI {
 
 	public class GraphicRaycaster : BaseRaycaster { }
 
-	// Unity's ScrollRect rules: content bounds in the viewport's space, elastic edges, inertia, onValueChanged from LateUpdate when the content moved.
+	// Unity's ScrollRect rules (elastic movement): content bounds in the viewport's space, elastic edges, inertia, onValueChanged from LateUpdate when the content moved.
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler {
-		public enum MovementType { Unrestricted, Elastic, Clamped }
 		public class ScrollRectEvent : UnityEvent<Vector2> { }
 		public RectTransform content { get; set; }
-		public RectTransform viewport { get; set; }
-		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
-		public MovementType movementType { get; set; } = MovementType.Elastic;
 		public float elasticity { get; set; } = 0.1f;
-		public bool inertia { get; set; } = true;
 		public float decelerationRate { get; set; } = 0.135f;
 		public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 		protected Bounds m_ContentBounds, m_ViewBounds;
@@ -191,16 +164,15 @@ namespace UnityEngine.UI {
 		protected bool m_Dragging;
 		Bounds prevContentBounds, prevViewBounds;
 
-		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-		protected RectTransform viewRect { get { return viewport != null ? viewport : transform as RectTransform; } }
+		public Vector2 velocity { get { return m_Velocity; } }
+		protected RectTransform viewRect { get { return transform as RectTransform; } }
 		public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 
 		public Vector2 normalizedPosition {
-			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+			get { return new Vector2(horizontalNormalizedPosition, GetNormalizedPosition(1)); }
 			set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
 		}
 		public float horizontalNormalizedPosition { get { return GetNormalizedPosition(0); } set { SetNormalizedPosition(value, 0); } }
-		public float verticalNormalizedPosition { get { return GetNormalizedPosition(1); } set { SetNormalizedPosition(value, 1); } }
 
 		static float Axis(Vector3 v, int axis) { return axis == 0 ? v.x : v.y; }
 		float GetNormalizedPosition(int axis) {
@@ -242,12 +214,9 @@ namespace UnityEngine.UI {
 
 		Vector2 CalculateOffset(Vector2 delta) {
 			Vector2 offset = Vector2.zero;
-			if (movementType == MovementType.Unrestricted) return offset;
 			Vector3 min = m_ContentBounds.min, max = m_ContentBounds.max, vmin = m_ViewBounds.min, vmax = m_ViewBounds.max;
-			if (horizontal) {
-				min.x += delta.x; max.x += delta.x;
-				if (min.x > vmin.x) offset.x = vmin.x - min.x; else if (max.x < vmax.x) offset.x = vmax.x - max.x;
-			}
+			min.x += delta.x; max.x += delta.x;
+			if (min.x > vmin.x) offset.x = vmin.x - min.x; else if (max.x < vmax.x) offset.x = vmax.x - max.x;
 			if (vertical) {
 				min.y += delta.y; max.y += delta.y;
 				if (max.y < vmax.y) offset.y = vmax.y - max.y; else if (min.y > vmin.y) offset.y = vmin.y - min.y;
@@ -258,7 +227,6 @@ namespace UnityEngine.UI {
 
 		protected virtual void SetContentAnchoredPosition(Vector2 position) {
 			Vector2 cur = content.anchoredPosition;
-			if (!horizontal) position.x = cur.x;
 			if (!vertical) position.y = cur.y;
 			if (position.x != cur.x || position.y != cur.y) { content.anchoredPosition = position; UpdateBounds(); }
 		}
@@ -276,10 +244,8 @@ namespace UnityEngine.UI {
 			Vector2 position = m_ContentStartPosition + (eventData.position - m_PointerStartLocalCursor);
 			Vector2 offset = CalculateOffset(position - content.anchoredPosition);
 			position += offset;
-			if (movementType == MovementType.Elastic) {
-				if (offset.x != 0) position.x -= RubberDelta(offset.x, m_ViewBounds.size.x);
-				if (offset.y != 0) position.y -= RubberDelta(offset.y, m_ViewBounds.size.y);
-			}
+			if (offset.x != 0) position.x -= RubberDelta(offset.x, m_ViewBounds.size.x);
+			if (offset.y != 0) position.y -= RubberDelta(offset.y, m_ViewBounds.size.y);
 			SetContentAnchoredPosition(position);
 		}
 		public virtual void OnEndDrag(PointerEventData eventData) { m_Dragging = false; }
@@ -293,15 +259,13 @@ namespace UnityEngine.UI {
 				Vector2 position = content.anchoredPosition;
 				for (int axis = 0; axis < 2; axis++) {
 					float p = axis == 0 ? position.x : position.y, v = axis == 0 ? m_Velocity.x : m_Velocity.y, o = axis == 0 ? offset.x : offset.y;
-					if (movementType == MovementType.Elastic && o != 0) p = SmoothDamp(p, p + o, ref v, elasticity, dt);
-					else if (inertia) { v *= (float)Math.Pow(decelerationRate, dt); if (Mathf.Abs(v) < 1) v = 0; p += v * dt; }
-					else v = 0;
+					if (o != 0) p = SmoothDamp(p, p + o, ref v, elasticity, dt);
+					else { v *= (float)Math.Pow(decelerationRate, dt); if (Mathf.Abs(v) < 1) v = 0; p += v * dt; }
 					if (axis == 0) { position.x = p; m_Velocity.x = v; } else { position.y = p; m_Velocity.y = v; }
 				}
-				if ((m_Velocity.x != 0 || m_Velocity.y != 0) && movementType == MovementType.Clamped) position += CalculateOffset(position - content.anchoredPosition);
 				SetContentAnchoredPosition(position);
 			}
-			if (m_Dragging && inertia && dt > 0) {
+			if (m_Dragging && dt > 0) {
 				Vector2 newVelocity = (content.anchoredPosition - m_PrevPosition) / dt;
 				m_Velocity = m_Velocity + (newVelocity - m_Velocity) * Mathf.Clamp01(dt * 10);
 			}
