@@ -57,6 +57,7 @@ public class HomeTests : AppTest {
 		Assert.DoesNotContain("stale", ids);
 		Assert.Contains(Song2, ids);
 		Assert.Contains(Tpl + "25", ids);
+		Assert.Equal(Data + "/MusicAssets/" + Song2 + "Moonwalk.unityBundle", ContentDownload.Instance.GetFilepathForID(Song2));
 		Assert.Equal(new[] { Song1, Song2 }, Ids(AssetLoader.Instance.musicDataList.Select(m => m.data)));
 		Assert.Equal(25, AssetLoader.Instance.templateDataList.Count);
 	}
