@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using com.ixvotra.calromex;
 using UnityEngine;
 using Xunit;
@@ -53,6 +54,15 @@ public abstract class AppTest : IDisposable {
 		AssetLoader.Instance.InitLocalFiles();
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 30), "the app did not reach Home");
 		Engine.Run(2);
+	}
+
+	// A private method or field of the app's code that a test calls or reads, where the program reaches it behind a check.
+	protected static object Call(object target, string method, params object[] args) {
+		return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
+	}
+
+	protected static T Field<T>(object target, string name) {
+		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 	}
 
 	protected static bool IsState(StateMachine.State s) { return StateMachine.Instance.IsStateCurrent(s); }

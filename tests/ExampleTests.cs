@@ -149,10 +149,6 @@ public class ExampleTests : AppTest {
 		Assert.Contains("Posting: 10000 notifications took: ", log);
 	}
 
-	static T Field<T>(object o, string name) {
-		return (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
-	}
-
 	static bool Wait(Func<bool> done, float seconds = 15) { return Engine.RunUntil(done, seconds); }
 
 	// Frames until the console shows the text (printed by any thread); what was printed on the way.

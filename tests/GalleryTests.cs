@@ -37,10 +37,6 @@ public class GalleryTests : AppTest {
 
 	static string Label(GameObject go) { return go.GetComponent<Text>().text; }
 
-	static object Call(object o, string method, params object[] args) {
-		return o.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
-	}
-
 	[Fact]
 	public void MyVideosAreListedNewestFirstWithLabelsAndThumbnails() {
 		MakeVideo(Older, "58b2c0de0000000000000004", "58a1c0de0000000000000002", 48);

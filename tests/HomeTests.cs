@@ -11,14 +11,6 @@ public class HomeTests : AppTest {
 	static StateMachine SM { get { return StateMachine.Instance; } }
 	const string Song1 = "58a1c0de0000000000000001", Song2 = "58a1c0de0000000000000002", Tpl = "58b2c0de00000000000000";
 
-	static object Call(object target, string method, params object[] args) {
-		return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-	}
-
-	static T Field<T>(object target, string name) {
-		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-	}
-
 	static bool Until(Func<bool> done) { return Engine.RunUntil(done, 30); }
 
 	static float CenterX(Component c) {

@@ -255,7 +255,7 @@ public class RecordingTests : AppTest {
 		// What CreateVideo runs in its online branch, behind the network check; Update's lost-connection
 		// check (which past the app's date always finds no connection) is kept out by disabling Update.
 		upload.enabled = false;
-		typeof(UploadStateController).GetMethod("UploadVideo", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(upload, new object[] { vid });
+		Call(upload, "UploadVideo", vid);
 		Assert.True(Engine.RunUntil(() => upload.sharePanel.activeInHierarchy, 10));
 		var req = Server.Requests.Last(r => r.Method == "POST" && r.Path.TrimEnd('/') == "/videos");
 		var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Videos, name, "RawJson.json")));

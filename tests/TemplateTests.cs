@@ -18,7 +18,7 @@ public class TemplateTests : AppTest {
 
 	static TemplateData Data_(string id) { return AssetLoader.Instance.templateDataList.First(t => t.data.id == id); }
 	static TemplateBase Active() {
-		return (TemplateBase)typeof(TemplateController).GetField("activeTemplate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Find<TemplateController>());
+		return Field<TemplateBase>(Find<TemplateController>(), "activeTemplate");
 	}
 
 	// Records the notifications the app posts that these tests count.

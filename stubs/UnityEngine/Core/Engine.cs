@@ -76,16 +76,26 @@ namespace UnityEngine {
 				destroyQueue.Clear();
 				foreach (Object o in q) DestroyNow(o);
 			}
-			if (WWW.pending > 0 || Interlocked.Read(ref httpActive) > 0 || ThreadPool.PendingWorkItemCount > 0 || BusyWorkers() > idleWorkers) Thread.Sleep(10);
+			if (WWW.pending > 0 || Interlocked.Read(ref httpActive) > 0 || PoolAtWork()) Thread.Sleep(10);
 		}
 
-		// Pool threads at work besides the caller and those the host keeps busy (counted at Reset): a request being built
-		// or its answer parsed (RestSharp) is network time too.
+		// Pool work besides the caller's and what the host keeps busy (the fewest busy threads seen since Reset, counted then): a request
+		// being built or its answer parsed (RestSharp) is network time too.
 		static int idleWorkers;
+		static long lastCompleted;
 		static int BusyWorkers() {
 			ThreadPool.GetMaxThreads(out int max, out _);
 			ThreadPool.GetAvailableThreads(out int free, out _);
 			return max - free - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
+		}
+
+		static bool PoolAtWork() {
+			int busy = BusyWorkers();
+			long completed = ThreadPool.CompletedWorkItemCount;
+			bool atWork = busy > idleWorkers || completed != lastCompleted || ThreadPool.PendingWorkItemCount > 0;
+			idleWorkers = Math.Min(idleWorkers, busy);
+			lastCompleted = completed;
+			return atWork;
 		}
 
 		public static void Run(float seconds) {
@@ -95,7 +105,8 @@ namespace UnityEngine {
 
 		public static bool RunUntil(Func<bool> done, float maxSeconds) {
 			int n = (int)Math.Round(maxSeconds * 30);
-			for (int i = 0; i < n && !QuitRequested && !done(); i++) Step();
+			// Each frame spent waiting lets at least a millisecond of real time pass, for work that no signal shows yet.
+			for (int i = 0; i < n && !QuitRequested && !done(); i++) { Step(); Thread.Sleep(1); }
 			return done();
 		}
 
