@@ -293,7 +293,7 @@ public static class MainScene {
 		return go.GetComponent<MediaPlayerCtrl>();
 	}
 
-	static T Carousel<T>(string name, Transform panel, float itemWidth, float itemHeight) where T : CarouselBase {
+	public static T Carousel<T>(string name, Transform panel, float itemWidth, float itemHeight) where T : CarouselBase {
 		// The scroll rect is one item wide; the content starts at its left edge and grows to the right.
 		var go = Obj(name, panel, typeof(CustomScrollRect));
 		go.GetComponent<RectTransform>().sizeDelta = new Vector2(itemWidth, itemHeight);

@@ -10,26 +10,11 @@ public class CarouselTests : AppTest {
 		public override void UpdateItemScale(int item, float scale, float alpha) { scales[item] = scale; alphas[item] = alpha; }
 	}
 
-	// A panel with a one-item-wide scroll rect whose content grows to the right, as MainScene builds the carousels.
+	// A carousel on a panel, built as MainScene builds the app's carousels.
 	static Row Build(float itemWidth, float itemHeight, bool is16by9 = false) {
 		var panel = new GameObject("Panel");
 		panel.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
-		var go = new GameObject("Carousel");
-		go.AddComponent<RectTransform>().sizeDelta = new Vector2(itemWidth, itemHeight);
-		go.transform.SetParent(panel.transform, false);
-		var content = new GameObject("Content").AddComponent<RectTransform>();
-		content.transform.SetParent(go.transform, false);
-		content.anchorMin = Vector2.zero;
-		content.anchorMax = new Vector2(0, 1);
-		content.pivot = new Vector2(0, 0.5f);
-		content.sizeDelta = Vector2.zero;
-		var scroll = go.AddComponent<CustomScrollRect>();
-		scroll.content = content;
-		scroll.vertical = false;
-		var row = go.AddComponent<Row>();
-		row.content = content.gameObject;
-		row.itemWidth = itemWidth;
-		row.itemHeight = itemHeight;
+		var row = MainScene.Carousel<Row>("Carousel", panel.transform, itemWidth, itemHeight);
 		row.is16by9 = is16by9;
 		return row;
 	}
