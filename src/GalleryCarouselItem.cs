@@ -230,6 +230,7 @@ public class GalleryCarouselItem : CarouselItemBase
 		
 		if(myVideoData != null){
 			SetOnTVSprite();
+			shareURL = myVideoData.data.shareUrl;
 		}
 		
 	}

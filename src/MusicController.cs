@@ -100,6 +100,7 @@ public class MusicController : MonoBehaviour
     void Play()
     {
         isPlaying = true;
+        previousBeatIndex = -1;
         AudioManager.Instance.PlayMusic(currentMusic.MusicClip);
     }
 

@@ -115,6 +115,7 @@ public class RecordController : MonoBehaviour
             // The silent capture is removed once the mixed copy exists, so only the mixed file is
             // kept and reported.
             System.IO.File.Delete(filePath);
+            filePath = muxonVideoPath;
 
             NotificationCenter.DefaultCenter.PostNotification(this, "FinishedScreenRecording", "file://" + muxonVideoPath);
         }

@@ -330,6 +330,7 @@ public class TVController : MonoBehaviour
 	{
 		print("hello");
 		selectedCityIndex = newIndex;
+		myVideoData.data.cityID = cityList[newIndex].id;
 		
 		// newIndex indexes the filtered list, so it matches cityList. The index is also saved so
 		// GotCities can restore the selection next time.

@@ -165,10 +165,12 @@ public class GalleryTests : AppTest {
 		var upload = Server.Requests.Last(r => r.Method == "POST" && r.Path.TrimEnd('/') == "/videos");
 		Assert.Equal("fan@example.com", upload.Form["userContact"]);
 		Assert.Equal("true", upload.Form["onTv"].ToLowerInvariant());
+		Assert.Equal("5886130160786266048b4568", upload.Form["venueId"]);   // London, the venue picked
 		var saved = JsonConvert.DeserializeObject<MyVideoData.MyVideoJSON>(File.ReadAllText(Path.Combine(dir, "RawJson.json")));
 		Assert.True(saved.appearOnTv);
 		Assert.False(string.IsNullOrEmpty(saved.id));
 		Assert.Equal("ENTERED", item.onTVText.text);
+		Assert.Equal(saved.shareUrl, Field<string>(item, "shareURL"));   // what the item's share sends
 	}
 
 	[Fact]
@@ -190,6 +192,11 @@ public class GalleryTests : AppTest {
 		Assert.False(g.videosButton.GetComponent<Button>().interactable);
 		Assert.True(g.myVideosButton.GetComponent<Button>().interactable);
 		Assert.Contains(Server.Requests, r => r.Path == "/videos/?hot=true");
+		// A tap on the selected top pick streams it from the server.
+		var player = Find<FullScreenVideoPlayerController>().mediaPlayer;
+		Assert.True(Engine.Click(items[0].gameObject));
+		Assert.True(Engine.RunUntil(() => player.GetCurrentState() == MediaPlayerCtrl.MEDIAPLAYER_STATE.PLAYING, 10));
+		Assert.Equal(Server.Url + "files/sample_video.mp4", player.m_strFileName);
 	}
 
 	[Fact]

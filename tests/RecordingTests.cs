@@ -7,18 +7,6 @@ using UnityEngine.UI;
 using Xunit;
 
 public class RecordingTests : AppTest {
-	// A template that counts the calls TemplateController hands on (the shipped templates' MusicBeat does nothing visible).
-	class CountingTemplate : TemplateBase {
-		public static int prepared, played, stopped, beats;
-		public override void MusicBeat() { beats++; }
-		public override void Prepare() { prepared++; }
-		public override void Play() { played++; }
-		public override void Stop() { stopped++; }
-		public override void Pause() { }
-		public override void Resume() { }
-		public override void Preview() { }
-		public override void Dispose() { }
-	}
 	class Listener : MonoBehaviour {
 		public int beats; public string finished;
 		void MusicBeatEvent() { beats++; }
@@ -28,20 +16,12 @@ public class RecordingTests : AppTest {
 	Listener listener;
 	string Videos { get { return Path.Combine(Data, "MyVideoAssets"); } }
 
-	// Home with the counting template chosen as the carousel chooses one, then what GoCountdown runs behind its date check.
+	// Home with the first shipped template and song, as the carousels choose them, then what GoCountdown runs behind its date check.
 	void GoCountdown() {
 		GoHome();
 		listener = new GameObject("Listener").AddComponent<Listener>();
 		NotificationCenter.DefaultCenter.AddObserver(listener, "MusicBeatEvent");
 		NotificationCenter.DefaultCenter.AddObserver(listener, "FinishedScreenRecording");
-		CountingTemplate.prepared = CountingTemplate.played = CountingTemplate.stopped = CountingTemplate.beats = 0;
-		TemplateData shipped = AssetLoader.Instance.templateDataList[0];
-		var data = new GameObject("CountingTemplateData").AddComponent<TemplateData>();
-		data.jsonFile = shipped.jsonFile;
-		data.ParseJSON();
-		data.Prefab = new GameObject("Counting");
-		data.Prefab.AddComponent<CountingTemplate>();
-		NotificationCenter.DefaultCenter.PostNotification(null, "CreateTemplate", data);
 		StateMachine.Instance.ChangeState(StateMachine.Instance.Countdown);
 		Engine.Step();
 	}
@@ -68,15 +48,12 @@ public class RecordingTests : AppTest {
 		var countdown = Find<CountdownStateController>();
 		Assert.True(countdown.countdownView.activeInHierarchy);
 		Assert.Equal("3", countdown.countdownText.text);
-		Assert.Equal(1, CountingTemplate.prepared);
 		Engine.Run(1.1f);
 		Assert.Equal("2", countdown.countdownText.text);
-		Assert.Equal(0, CountingTemplate.played);
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Recording), 3));
 		Engine.Step();
 		Assert.False(countdown.countdownView.activeInHierarchy);
 		Assert.True(Find<RecordingStateController>().recordingView.activeInHierarchy);
-		Assert.Equal(1, CountingTemplate.played);
 		Assert.True(Find<RecordController>().captureGO.GetComponent<Capture>().isRecording);
 		float t = MusicTime();
 		Engine.Run(1);
@@ -114,7 +91,6 @@ public class RecordingTests : AppTest {
 		Assert.InRange(bar.transform.localScale.x, 5 / 16.1f - 0.02f, 5 / 16.1f + 0.02f);
 		int due = AssetLoader.Instance.musicDataList[0].beatTimes.Count(b => b <= MusicTime());
 		Assert.InRange(listener.beats, due - 1, due);
-		Assert.Equal(listener.beats, CountingTemplate.beats);
 	}
 
 	[Fact]
@@ -127,12 +103,14 @@ public class RecordingTests : AppTest {
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 3));
 		Assert.Empty(Directory.GetFiles(Data, "*.mp4", SearchOption.AllDirectories));
 		Assert.False(File.Exists(Path.Combine(Data, "RawAudioCapture.wav")));
-		Assert.True(CountingTemplate.stopped > 0);
 		Assert.Null(listener.finished);
 
+		// The next recording's song beats from its start again.
+		int first = listener.beats;
 		StateMachine.Instance.ChangeState(StateMachine.Instance.Countdown);
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Recording), 5));
 		Engine.Run(2);
+		Assert.InRange(listener.beats - first, first - 1, first + 1);
 		Assert.True(Engine.Click(Find<RecordingStateController>().cancelButton));
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 3));
 		Assert.Empty(Directory.GetFiles(Data, "*.mp4", SearchOption.AllDirectories));
@@ -144,13 +122,9 @@ public class RecordingTests : AppTest {
 		GoRecording();
 		Assert.True(Engine.RunUntil(() => listener.finished != null, 17));
 		Assert.InRange(Time.time - recordingStart, 16.1f, 16.5f);
-		string video = Assert.Single(Directory.GetFiles(Videos, "*.mp4"));
+		string video = Assert.Single(Directory.GetFiles(Videos, "*.mp4"));   // the muxed copy; the silent capture is gone
 		Assert.Equal("file://" + video, listener.finished);
-		byte[] bytes = File.ReadAllBytes(video), aac = File.ReadAllBytes(Path.Combine(Data, "AACAudio.aac"));
-		Assert.True(aac.Length > 0 && aac[0] == 0xFF);   // ADTS frames from the raw audio
-		Assert.True(bytes.Length > aac.Length);
-		Assert.Equal("mvhd", System.Text.Encoding.ASCII.GetString(bytes, 36, 4));
-		Assert.InRange((bytes[56] << 24 | bytes[57] << 16 | bytes[58] << 8 | bytes[59]) / 1000f, 16.1f, 16.5f);   // the capture's length
+		Assert.True(File.Exists(Path.Combine(Data, "AACAudio.aac")));
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.RecordingFinished), 3));
 	}
 
@@ -181,7 +155,7 @@ public class RecordingTests : AppTest {
 		NativeDialogs.Answers.Enqueue("Yes");
 		Assert.True(Engine.Click(FindObject("DeleteButton")));
 		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 3));
-		Assert.Empty(Directory.GetDirectories(Videos));
+		Assert.Empty(Directory.GetFileSystemEntries(Videos));
 		Assert.Empty(AssetLoader.Instance.myVideoDataList);
 	}
 

@@ -58,11 +58,12 @@ public class ShareTests : AppTest {
 			"whatsapp|Hey check out the video I just made on BriviTix's FX Star app.|" + Url,
 			"email|Just had a blast playing around with the FX Star app.  Watch the video I made - it could win me tickets to The X Factor Live Tour!\nTags #fxstar #FXStar|" + Url + "|Check out my FX Star video",
 			"sms|Hey check out the video I just made on BriviTix's FX Star app.|" + Url }, CalromexLib.Shares);
-		// A top pick's share speaks of a video watched.
+		// A top pick's share (its category as GalleryCarouselItem.Share gives a server video) speaks of a video watched.
 		Assert.True(Engine.Click(share.closeButton));
 		Engine.Run(1);
 		Assert.False(share.shareView.activeSelf);
-		NotificationCenter.DefaultCenter.PostNotification(null, "ShowShareModal", new ShareData(Url, "", "x", false, Analytics.Category.TopPicks));
+		NotificationCenter.DefaultCenter.PostNotification(null, "ShowShareModal", new ShareData(Url, "", "x", false, Analytics.Category.AllVideos));
+		Assert.Equal("Share the video with the world!", panel.CTALabel.text);
 		panel.ShareOnEmail();
 		Assert.Equal("email|I just watched this video made on the FX Star app. It could win tickets to The X Factor Live Tour!\nTags #FXStar #IxtaRoLiveShows|" + Url + "|Check out this FX Star video", CalromexLib.Shares.Last());
 	}

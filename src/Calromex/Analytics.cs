@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace Calromex {
 	public static class Analytics {
-		public enum Category { Startup, NoCamera, Record, Submit, Share, TopPicks, LiveTickets, MyVideos, AllVideos }
+		public enum Category { Startup, NoCamera, Record, Submit, Share, TopPicks, LiveTickets, MyVideos, AllVideos = TopPicks }
 
 		public enum Action { Open, Alert, AudioTemplate, VideoTemplate, StartRecording, CancelRecording, RecordingComplete, Preview, NumberOfParticipants, Submit, Share, ExternalLink, Play, Delete }
 

@@ -1,7 +1,7 @@
 // Stand-in for the MediaPlayerCtrl video-texture plug-in: loads a video file and plays it over game time for the duration in its MP4 header.
 // MP4 rule: the duration is the first top-level "moov" box's "mvhd" duration / timescale (version 0: 32-bit fields, version 1: 64-bit);
-// a file without them (blank or not an MP4) lasts 0 s. A missing file fires OnVideoError. Paths: "file://<absolute>",
-// "local://<X>" = streamingAssetsPath/X, an absolute path as is, anything else relative to streamingAssetsPath.
+// a file without them (blank or not an MP4) lasts 0 s. A missing file or a failed download fires OnVideoError. Paths: "file://<absolute>",
+// "local://<X>" = streamingAssetsPath/X, "http(s)://…" downloaded (streamed), an absolute path as is, anything else relative to streamingAssetsPath.
 using System;
 using System.IO;
 using UnityEngine;
@@ -19,8 +19,10 @@ public class MediaPlayerCtrl : MonoBehaviour {
 	float duration, position, volume = 1f;
 	bool pendingReady, pendingError, firstFrameSent;
 	Texture2D coverTexture;
+	WWW download;
 
 	static string ResolvePath(string name) {
+		if (name.StartsWith("http://") || name.StartsWith("https://")) return name;
 		if (name.StartsWith("file://")) return name.Substring(7);
 		if (name.StartsWith("local://")) return Path.Combine(Application.streamingAssetsPath, name.Substring(8));
 		return Path.IsPathRooted(name) ? name : Path.Combine(Application.streamingAssetsPath, name);
@@ -31,7 +33,11 @@ public class MediaPlayerCtrl : MonoBehaviour {
 		loadedPath = ResolvePath(name);
 		position = 0f;
 		firstFrameSent = false;
-		if (File.Exists(loadedPath)) {
+		download = null;
+		if (loadedPath.StartsWith("http")) {
+			download = new WWW(loadedPath);
+			state = MEDIAPLAYER_STATE.NOT_READY;
+		} else if (File.Exists(loadedPath)) {
 			duration = ReadDuration(File.ReadAllBytes(loadedPath));
 			state = MEDIAPLAYER_STATE.NOT_READY;
 			pendingReady = true;
@@ -59,6 +65,7 @@ public class MediaPlayerCtrl : MonoBehaviour {
 
 	public void UnLoad() {
 		loadedPath = null;
+		download = null;
 		pendingReady = pendingError = false;
 		position = duration = 0f;
 		state = MEDIAPLAYER_STATE.NOT_READY;
@@ -83,6 +90,18 @@ public class MediaPlayerCtrl : MonoBehaviour {
 	}
 
 	void Update() {
+		if (download != null) {
+			if (!download.isDone) return;
+			if (download.error == null) {
+				duration = ReadDuration(download.bytes);
+				pendingReady = true;
+			} else {
+				Debug.LogError("MediaPlayerCtrl: no video at " + loadedPath + " (" + download.error + ")");
+				state = MEDIAPLAYER_STATE.ERROR;
+				pendingError = true;
+			}
+			download = null;
+		}
 		if (pendingError) {
 			pendingError = false;
 			if (OnVideoError != null) OnVideoError(MEDIAPLAYER_ERROR.MEDIA_ERROR_UNKNOWN, MEDIAPLAYER_ERROR.MEDIA_ERROR_IO);
