@@ -199,37 +199,21 @@ public class GalleryTests : AppTest {
 		Assert.Equal(Server.Url + "files/sample_video.mp4", player.m_strFileName);
 	}
 
+	// The terms from the TV modals (the menu's route is MenuTests'): the blur behind pauses while they show.
 	[Fact]
-	public void TermsRouteEachOpenerBackAndOpenThePrivacyLink() {
-		AllowCameraPlugin.PermissionType = 1;
+	public void TermsFromTheTVModalsPauseTheBlurAndOpenThePrivacyLink() {
 		GoHome();
 		var tc = Find<TCController>();
 		Action close = () => { Assert.True(Engine.Click(tc.closeButton)); Engine.Run(2); Assert.False(tc.tcView.activeSelf); };
-		// Menu
-		Assert.True(Engine.Click(Find<HomeStateController>().menuButton));
-		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Menu), 5));
-		Engine.Run(1);
-		Assert.True(Engine.Click(Find<MenuStateController>().tcButton.gameObject));
-		Assert.True(Engine.RunUntil(() => tc.tcView.activeSelf, 5));
-		Engine.Run(1);
-		Assert.True(Engine.Click(FindObject("PrivacyPolicyButton")));
-		Assert.Contains("http://www.telecom-provider.example/legal/privacy-policy/", Engine.OpenedUrls);
-		close();
-		Assert.True(IsState(StateMachine.Instance.Menu));
-		Assert.True(Find<MenuStateController>().tcButton.gameObject.activeInHierarchy);
-		// Home, or no-camera without the permission (no opener in the code posts this one)
-		NotificationCenter.DefaultCenter.PostNotification(null, "ShowTCModalAndGoHome");
-		close();
-		Assert.True(IsState(StateMachine.Instance.Home));
-		AllowCameraPlugin.PermissionType = 0;
-		NotificationCenter.DefaultCenter.PostNotification(null, "ShowTCModalAndGoHome");
-		close();
-		Assert.True(IsState(StateMachine.Instance.NoCamera));
-		// Preview: its blur pauses while the terms show
+		// Recording finished: the preview's blur
 		var previewBlur = FindObject("Preview Camera").GetComponent<StackBlur.BlurEffect>();
 		NotificationCenter.DefaultCenter.PostNotification(null, "StartPreviewCameraBlur");
 		Find<AppearOnTVController>().GoTC();
 		Assert.False(previewBlur.enabled);
+		Assert.True(Engine.RunUntil(() => tc.tcView.activeSelf, 5));
+		Engine.Run(1);
+		Assert.True(Engine.Click(FindObject("PrivacyPolicyButton")));
+		Assert.Contains("http://www.telecom-provider.example/legal/privacy-policy/", Engine.OpenedUrls);
 		close();
 		Assert.True(previewBlur.enabled);
 		Assert.False(tc.uiRaycaster.enabled);

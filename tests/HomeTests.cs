@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -115,6 +116,7 @@ public class HomeTests : AppTest {
 		Assert.Equal(new[] { "App updates are available. Would you like to download them now?" }, NativeDialogs.Shown.ToArray());
 		Assert.Contains(Server.Requests, r => r.Path == "/bundles/58a1c0de0000000000000003Starlight.unityBundle");
 		Assert.True(File.Exists(Path.Combine(Data, "MusicAssets", "58a1c0de0000000000000003Starlight.unityBundle")));
+		Assert.Contains(File.ReadAllLines(Path.Combine(Data, "DownloadedIDs.txt")), l => l.StartsWith("58a1c0de0000000000000003||/MusicAssets/58a1c0de0000000000000003Starlight.unityBundle||"));
 		Assert.Equal(3, AssetLoader.Instance.musicDataList.Count);
 	}
 
@@ -129,22 +131,27 @@ public class HomeTests : AppTest {
 		Assert.Equal(2, AssetLoader.Instance.musicDataList.Count);
 	}
 
-	// The server's version equals the app's, so the app-version dialog is reached by its own call.
+	// A version on the server newer than this build's 13: its dialog's Not now goes on to the content check, Yes opens the store.
 	[Fact]
 	public void NewAppVersionDialogGoesOnToTheContentCheckOrOpensTheStore() {
-		BuildScene();
-		var loading = Find<LoadingStateController>();
-		NativeDialogs.Answers.Enqueue("Not now");
-		NativeDialogs.Answers.Enqueue("Not now");
-		Call(loading, "ShowNewAppVersionDialog");
-		Assert.True(Until(() => NativeDialogs.Answers.Count == 0), "no new-content dialog");
-		Assert.Equal("App updates are available. Would you like to download them now?", NativeDialogs.Shown[1]);
-		Assert.Empty(Engine.OpenedUrls);
-		NativeDialogs.Answers.Enqueue("Yes");
-		Call(loading, "ShowNewAppVersionDialog");
-		Engine.Run(0.2f);
-		Assert.True(Engine.QuitRequested);
-		Assert.Contains("market://details?id=com.example.musicapp", Engine.OpenedUrls);
+		var seed = (System.Collections.Generic.Dictionary<string, JToken>)typeof(CmsServer).GetField("seed", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Server);
+		JArray versions = (JArray)seed["versions"]["versions"];
+		lock (Server) versions.Add(new JObject { ["version"] = 14 });
+		try {
+			NativeDialogs.Answers.Enqueue("Not now");
+			NativeDialogs.Answers.Enqueue("Not now");
+			CheckForNewContent();
+			Assert.True(Until(() => IsState(SM.Home)), "the app did not reach Home");
+			Assert.Equal(2, NativeDialogs.Shown.Count);
+			Assert.Equal("App updates are available. Would you like to download them now?", NativeDialogs.Shown[1]);
+			Assert.Empty(Engine.OpenedUrls);
+			NativeDialogs.Answers.Enqueue("Yes");
+			Call(Find<LoadingStateController>(), "CheckForNewContent");
+			Assert.True(Until(() => Engine.QuitRequested));
+			Assert.Contains("market://details?id=com.example.musicapp", Engine.OpenedUrls);
+		} finally {
+			lock (Server) versions.Last.Remove();
+		}
 	}
 
 	[Fact]
@@ -198,7 +205,8 @@ public class HomeTests : AppTest {
 		Assert.Equal("Moonwalk", home.musicCarousel.selectedNameLabel.GetComponent<Text>().text);
 	}
 
-	// The camera starts once; later visits only resume feed and tracking. SwitchCamera, the badge.
+	// The camera starts once; later visits only resume feed and tracking. SwitchCamera, the badge. Gallery and Menu leave
+	// through the home view's fade-out, then its notification changes the state.
 	[Fact]
 	public void HomeButtonsCameraAndBadge() {
 		Video("v1");
@@ -211,13 +219,20 @@ public class HomeTests : AppTest {
 		Engine.Click(home.rotateCameraButton);
 		Assert.False(tracker.frontCamera);
 		Engine.Click(home.galleryButton);
+		Assert.True(IsState(SM.Home));
 		Assert.True(Engine.RunUntil(() => IsState(SM.Gallery), 2));
+		Assert.False(home.homeView.activeSelf);
 		tracker.cameraInitialised = false;
 		tracker.SetCameraFeedEnabled(false);
 		Engine.Click(Find<GalleryStateController>().closeButton);
 		Assert.True(Engine.RunUntil(() => IsState(SM.Home), 2));
 		Assert.False(tracker.cameraInitialised);
 		Assert.True(tracker.cameraFeedEnabled);
+		Engine.Run(1);
+		Engine.Click(home.menuButton);
+		Assert.True(IsState(SM.Home));
+		Assert.True(Engine.RunUntil(() => IsState(SM.Menu), 2));
+		Assert.False(home.homeView.activeSelf);
 	}
 
 	// The blocker popup, shown as LoadingStateController.Init's blocked branch shows it, closes through CloseBlockPopup.
@@ -230,24 +245,5 @@ public class HomeTests : AppTest {
 		Assert.True(Engine.Click(popup.transform.Find("CloseButton").gameObject));
 		Engine.Step();
 		Assert.True(popup == null);
-	}
-
-	// Gallery and Menu: the home view fades out, then its notification changes the state.
-	[Fact]
-	public void GalleryAndMenuLeaveThroughTheFadeOut() {
-		GoHome();
-		var home = Find<HomeStateController>();
-		Engine.Click(home.galleryButton);
-		Assert.True(IsState(SM.Home));
-		Assert.True(Engine.RunUntil(() => IsState(SM.Gallery), 2));
-		Assert.False(home.homeView.activeSelf);
-		Assert.True(Find<GalleryStateController>().galleryView.activeInHierarchy);
-		Engine.Click(Find<GalleryStateController>().closeButton);
-		Assert.True(Engine.RunUntil(() => IsState(SM.Home), 2));
-		Engine.Run(1);
-		Engine.Click(home.menuButton);
-		Assert.True(IsState(SM.Home));
-		Assert.True(Engine.RunUntil(() => IsState(SM.Menu), 2));
-		Assert.False(home.homeView.activeSelf);
 	}
 }

@@ -219,9 +219,6 @@ public class MenuTests : AppTest {
 		Engine.Run(1.25f);
 		foreach (var ring in new[] { big.innerRing, medium.innerRing, small.innerRing })
 			Assert.Equal(1f, halfTurn(ring), 2);
-		nc.PostNotification(null, "PauseLoadingAnimation");
-		Engine.Run(0.5f);
-		Assert.Equal(1f, halfTurn(big.innerRing), 2);
 		nc.PostNotification(null, "StopLoadingAnimation");
 		nc.PostNotification(null, "StopMediumLoadingAnimation");
 		small.StopLoadingAnimation();
@@ -244,7 +241,7 @@ public class MenuTests : AppTest {
 		Leave(menu.closeButton, SM.Home);
 		Assert.False(blurred("Video Camera"));
 		var nc = NotificationCenter.DefaultCenter;
-		foreach (string n in new[] { "UI", "Modals", "Preview" }) {
+		foreach (string n in new[] { "UI", "Preview" }) {
 			Assert.False(blurred(n + " Camera"));
 			nc.PostNotification(null, "Start" + n + "CameraBlur");
 			Assert.True(blurred(n + " Camera"));

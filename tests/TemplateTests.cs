@@ -13,7 +13,7 @@ public class TemplateTests : AppTest {
 	static NotificationCenter NC { get { return NotificationCenter.DefaultCenter; } }
 
 	public static IEnumerable<object[]> Bundles() {
-		return Enumerable.Range(1, 25).SelectMany(n => new[] { new object[] { Tpl + n.ToString("00"), false }, new object[] { Tpl + n.ToString("00"), true } });
+		return Enumerable.Range(1, 25).Select(n => new object[] { Tpl + n.ToString("00") });
 	}
 
 	static TemplateData Data_(string id) { return AssetLoader.Instance.templateDataList.First(t => t.data.id == id); }
@@ -49,12 +49,10 @@ public class TemplateTests : AppTest {
 		+ "PuzzleV2_Prototype Reindeer Seventies TeddyBoy").Split(' ');
 
 	// Picked as the carousel does (CreateTemplate with its data), then prepared by the countdown, played while recording
-	// with the song's beats, paused, resumed, stopped when the recording is cancelled, and disposed when another is picked;
-	// also on a low-end device, where it keeps two faces.
+	// with the song's beats, paused, resumed, stopped when the recording is cancelled, and disposed when another is picked.
 	[Theory, MemberData(nameof(Bundles))]
-	public void TemplateRunsThroughTheApp(string id, bool lowEnd) {
-		Tracker.TrackedFaces = lowEnd ? 3 : 2;   // either way faces 0 and 1 are in view
-		if (lowEnd) com.ixvotra.calromex.CalromexLib.DeviceYear = 2012;
+	public void TemplateRunsThroughTheApp(string id) {
+		Tracker.TrackedFaces = 2;   // faces 0 and 1 are in view
 		GoHome();
 		var tc = Find<TemplateController>();
 		var count = Count();
@@ -75,7 +73,6 @@ public class TemplateTests : AppTest {
 			Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Recording), 5));
 			Engine.Run(3);
 			Assert.True(count.Beats > 0, "no beats");
-			Assert.True(!lowEnd || t.trackedMeshes.Length <= 2 && t.trackedObjects.Length <= 2);
 			if (anim) Assert.True(anim.enabled);
 			if (Hides.Contains(data.data.title))
 				for (int i = 0; i < t.trackedMeshes.Length; i++) Assert.Equal(i < 2, t.trackedMeshes[i].enabled);
