@@ -1,6 +1,8 @@
 // Stand-in for the app's Unity scene: builds in code the objects, components, references and button listeners a scene file would hold.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -241,6 +243,18 @@ public static class MainScene {
 		medium.messageText = Txt("MessageText", medium.transform).gameObject;
 
 		Root.SetActive(true);
+	}
+
+	/// An example or test component of the app in the objects its own scene held: Resources/Examples/<name>.prefab when
+	/// there is one, else the component alone (AudioManagerTest with the shipped songs' clips). Returns its object, "Examples".
+	public static GameObject Example(Type type) {
+		var prefab = Resources.Load("Examples/" + type.Name) as GameObject;
+		Component c = prefab != null ? UnityEngine.Object.Instantiate(prefab).GetComponentsInChildren<Component>().First(type.IsInstanceOfType) : new GameObject("").AddComponent(type);
+		c.name = "Examples";
+		if (c is AudioManagerTest a)
+			a.musicClipsList = a.soundsClipsList = Directory.GetFiles(Application.streamingAssetsPath + "/MusicAssets")
+				.Select(f => (AudioClip)AssetBundle.LoadFromFile(f).LoadAsset("song.wav", typeof(AudioClip))).ToArray();
+		return c.gameObject;
 	}
 
 	/// A GameObject under parent with the given components; under a UI parent it has a RectTransform.

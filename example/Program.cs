@@ -1,7 +1,8 @@
 // The start, playing Unity's part: dotnet run --project example [-- <ComponentName>] [--data <folder>] [--seconds N] [--click "<label>"]... [--call <Method>]...
 // Resets the engine (persistentDataPath = the data folder, default ./data; dataPath = this program's folder), starts the
-// content-server stand-in in-process when CMS_URL is not set, builds the scene (or puts the named component alone on a
-// GameObject "Examples"), runs frames until Application.Quit() or the time limit, and prints the active objects and texts.
+// content-server stand-in in-process when CMS_URL is not set, builds the scene (or the named component in its own objects,
+// MainScene.Example), runs frames until Application.Quit() or the time limit, and prints the active objects and texts
+// (and, for a component, the UI objects' places and sizes).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -46,8 +47,7 @@ public static class Program {
 				Console.Error.WriteLine("No MonoBehaviour named " + component + " in the game assembly.");
 				return 1;
 			}
-			root = new GameObject("Examples");
-			root.AddComponent(type);
+			root = MainScene.Example(type);
 		}
 		foreach (string label in clicks) Engine.ClickGui(label);
 		if (calls.Count > 0) {
@@ -71,13 +71,17 @@ public static class Program {
 		Environment.SetEnvironmentVariable("THUMBNAIL_SAMPLE_URL", s.Url + "files/sample_video.mp4");
 		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_AUDIO_URL", s.Url + "files/TestAudio.wav");
 		Environment.SetEnvironmentVariable("AUDIOMUXER_SAMPLE_VIDEO_URL", s.Url + "files/TestVideo.mp4");
+		Environment.SetEnvironmentVariable("CMSTEST_VIDEO_PATH", AppContext.BaseDirectory + "StreamingAssets/TipsVideo/tips_video.mp4");
+		Environment.SetEnvironmentVariable("CMSTEST_THUMBNAIL_PATH", AppContext.BaseDirectory + "data/files/hot_thumb.png");
 		return s;
 	}
 
 	static void Print(Transform t, int depth) {
 		if (!t.gameObject.activeSelf) return;
 		Text text = t.GetComponent<Text>();
-		Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : ""));
+		RectTransform r = t as RectTransform;
+		Console.WriteLine(new string(' ', 2 * depth) + t.name + (text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : "")
+			+ (r != null && MainScene.Root == null ? " at " + r.anchoredPosition + ", size " + r.sizeDelta : ""));
 		foreach (Transform child in t) Print(child, depth + 1);
 	}
 }

@@ -36,8 +36,8 @@ public class CMSRequestTests : MonoBehaviour {
         status = "None.";
 
         MyVideoData.MyVideoJSON jSon = new MyVideoData.MyVideoJSON();
-        string newVideo = "C:\\Users\\Tester\\Downloads\\big_buck_bunny.mp4";
-        string newMask = "C:\\Users\\Tester\\Downloads\\faceMesh.png";
+        string newVideo = System.Environment.GetEnvironmentVariable("CMSTEST_VIDEO_PATH") ?? "C:\\Users\\Tester\\Downloads\\big_buck_bunny.mp4";
+        string newMask = System.Environment.GetEnvironmentVariable("CMSTEST_THUMBNAIL_PATH") ?? "C:\\Users\\Tester\\Downloads\\faceMesh.png";
         jSon.numberOfUsers = 1;
         jSon.appearOnTv = videoUploaded != null && !videoUploaded.data.appearOnTv;
         jSon.userContact = "TestUser";

@@ -28,10 +28,12 @@ public class MenuController : MonoBehaviour
         textTestBtn.onClick.AddListener(TextTestBtnClicked);
         imageTestBtn.onClick.AddListener(ImageTestBtnClicked);
         captureTestBtn.onClick.AddListener(CaptureTestBtnClicked);
+        carouselTestBtn.onClick.AddListener(CarouselTestBtnClicked);
 
         textTestPanel.OnBackClicked += OnBackClicked_Handler;
         imageTestPanel.OnBackClicked += OnBackClicked_Handler;
         captureTestPanel.OnBackClicked += OnBackClicked_Handler;
+        carouselTestPanel.OnBackClicked += OnBackClicked_Handler;
 
         // The main menu counts as displayed at start, so the first switch hides it before showing
         // the chosen panel.

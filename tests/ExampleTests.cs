@@ -1,10 +1,9 @@
-// The app's example and test components, each run as its author ran it: alone on a GameObject "Examples"
-// (or in the small object tree its fields expect), then frames, OnGUI buttons clicked with Engine.ClickGui
+// The app's example and test components, each run as its author ran it: in the objects of its own scene (MainScene.Example,
+// as the start runs it), then frames, OnGUI buttons clicked with Engine.ClickGui
 // and public button handlers called by message as a button's persistent call would.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using com.ixvotra.calromex;
@@ -13,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 
 public class ExampleTests : AppTest {
-	static T Example<T>() where T : Component { return new GameObject("Examples").AddComponent<T>(); }
+	static T Example<T>() where T : Component { return MainScene.Example(typeof(T)).GetComponent<T>(); }
 
 	// What the run printed (Debug.Log and print go to the console).
 	static string Logged(Action run) {
@@ -22,22 +21,6 @@ public class ExampleTests : AppTest {
 		Console.SetOut(w);
 		try { run(); } finally { Console.SetOut(old); }
 		return w.ToString();
-	}
-
-	// A live copy of an object tree written as a prefab (the scene's asset format, ' for "), from an in-memory bundle.
-	// Each name in wavs becomes a 10 s silent WAV beside it.
-	static GameObject Build(string json, params string[] wavs) {
-		MemoryStream m = new MemoryStream();
-		using (ZipArchive zip = new ZipArchive(m, ZipArchiveMode.Create, true)) {
-			using (StreamWriter w = new StreamWriter(zip.CreateEntry("tree.prefab").Open())) w.Write(json.Replace('\'', '"'));
-			foreach (string name in wavs)
-				using (BinaryWriter w = new BinaryWriter(zip.CreateEntry(name).Open())) {
-					w.Write("RIFF".ToCharArray()); w.Write(36 + 80000); w.Write("WAVEfmt ".ToCharArray());
-					w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(8000); w.Write((short)1); w.Write((short)8);
-					w.Write("data".ToCharArray()); w.Write(80000); w.Write(Enumerable.Repeat((byte)128, 80000).ToArray());
-				}
-		}
-		return (GameObject)UnityEngine.Object.Instantiate(AssetBundle.LoadFromMemory(m.ToArray()).LoadAsset("tree.prefab", typeof(GameObject)));
 	}
 
 	static GameObject Child(GameObject root, string path) { return root.transform.Find(path).gameObject; }
@@ -88,9 +71,6 @@ public class ExampleTests : AppTest {
 	public void ShareExampleHidesMissingTargetsAndSharesToEach() {
 		CalromexLib.InstalledApps = new HashSet<string> { "email" };
 		var ex = Example<ShareExample>();
-		ex.whatsappButton = new GameObject("Whatsapp");
-		ex.emailButton = new GameObject("Email");
-		ex.smsButton = new GameObject("SMS");
 		Engine.Step();
 		Assert.False(ex.whatsappButton.activeSelf);
 		Assert.True(ex.emailButton.activeSelf);
@@ -103,7 +83,6 @@ public class ExampleTests : AppTest {
 	[Fact]
 	public void ThumbnailExampleDownloadsTheVideoAndShowsItsThumbnail() {
 		var ex = Example<ThumbnailExample>();
-		ex.outputTexture = new GameObject("Output").AddComponent<Image>();
 		Engine.Step();
 		ex.SendMessage("DownloadVideoAndGenerateThumbnail");
 		Assert.True(Wait(() => ex.outputTexture.overrideSprite != null), "no thumbnail shown");
@@ -189,53 +168,41 @@ public class ExampleTests : AppTest {
 
 	[Fact]
 	public void CmsRequestTestsUploadsEditsAndDeletesItsVideo() {
-		// The record's files are the author's Windows paths: here names in the working folder.
-		string video = "C:\\Users\\Tester\\Downloads\\big_buck_bunny.mp4", mask = "C:\\Users\\Tester\\Downloads\\faceMesh.png";
-		File.WriteAllBytes(video, new byte[] { 1, 2, 3 });
-		File.WriteAllBytes(mask, new byte[] { 4, 5 });
-		try {
-			var ex = Example<CMSRequestTests>();
-			Engine.Step();
-			Engine.ClickGui("Upload video");
-			Assert.Contains("Receiverd vid upload id: ", RunUntilLogged("Receiverd vid upload id: "));
-			string id = Field<MyVideoData>(ex, "videoUploaded").data.id;
-			Assert.False(string.IsNullOrEmpty(id));
-			Assert.Contains(Server.Requests, r => r.Method == "POST" && r.Path == "/videos/" && r.Form["userContact"] == "TestUser");
-			Engine.ClickGui("Edit video");
-			Assert.Contains("Modified appear on tv", RunUntilLogged("Modified appear on tv"));
-			Assert.Contains(Server.Requests, r => r.Path == "/videos/" + id + "/ontv");
-			Engine.ClickGui("Delete Video");
-			Assert.Contains("Deleted video", RunUntilLogged("Deleted video"));
-			Assert.Null(Field<MyVideoData>(ex, "videoUploaded"));
-			Assert.True(Wait(() => Server.Requests.Any(r => r.Path == "/videos/" + id + "/remove")));
-		} finally {
-			File.Delete(video);
-			File.Delete(mask);
-		}
+		var ex = Example<CMSRequestTests>();
+		Engine.Step();
+		Engine.ClickGui("Upload video");
+		Assert.Contains("Receiverd vid upload id: ", RunUntilLogged("Receiverd vid upload id: "));
+		string id = Field<MyVideoData>(ex, "videoUploaded").data.id;
+		Assert.False(string.IsNullOrEmpty(id));
+		Assert.Contains(Server.Requests, r => r.Method == "POST" && r.Path == "/videos/" && r.Form["userContact"] == "TestUser");
+		Engine.ClickGui("Edit video");
+		Assert.Contains("Modified appear on tv", RunUntilLogged("Modified appear on tv"));
+		Assert.Contains(Server.Requests, r => r.Path == "/videos/" + id + "/ontv");
+		Engine.ClickGui("Delete Video");
+		Assert.Contains("Deleted video", RunUntilLogged("Deleted video"));
+		Assert.Null(Field<MyVideoData>(ex, "videoUploaded"));
+		Assert.True(Wait(() => Server.Requests.Any(r => r.Path == "/videos/" + id + "/remove")));
 	}
 
 	[Fact]
 	public void AudioManagerTestStepsThroughItsClips() {
-		var clips = Build("{'name':'Clips','components':[{'type':'AudioManagerTest','musicClipsList':['m0.wav','m1.wav','m2.wav'],'soundsClipsList':['s0.wav','s1.wav']}]}", "m0.wav", "m1.wav", "m2.wav", "s0.wav", "s1.wav").GetComponent<AudioManagerTest>();
 		var ex = Example<AudioManagerTest>();
-		ex.musicClipsList = clips.musicClipsList;
-		ex.soundsClipsList = clips.soundsClipsList;
 		Engine.Step();
-		Func<string[]> playing = () => AudioManager.Instance.GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).Select(s => s.clip.name).OrderBy(n => n).ToArray();
+		// The two shipped songs are both lists: each playing clip by its index, music played with PlayNextMusicLoop looping.
+		Func<string[]> playing = () => AudioManager.Instance.GetComponentsInChildren<AudioSource>().Where(s => s.isPlaying).Select(s => Array.IndexOf(ex.musicClipsList, s.clip) + (s.loop ? " loop" : "")).OrderBy(n => n).ToArray();
 		ex.PlayNextMusic();
 		Engine.Run(1);
-		Assert.Equal(new[] { "m1" }, playing());
+		Assert.Equal(new[] { "1" }, playing());
 		ex.PlayNextMusicLoop();
 		ex.PlayNextSound();
 		Engine.Run(1);
-		Assert.Equal(new[] { "m2", "s1" }, playing());
-		ex.PlayNextMusic();
+		Assert.Equal(new[] { "0 loop", "1" }, playing());
 		ex.PlayNextSoundIsolated();
 		Engine.Run(1);
-		Assert.Equal(new[] { "m0", "s0" }, playing());
+		Assert.Equal(new[] { "0", "0 loop" }, playing());
 		ex.StopMusic();
 		Engine.Run(1);
-		Assert.Equal(new[] { "s0" }, playing());
+		Assert.Equal(new[] { "0" }, playing());
 		ex.PlayNextSound();
 		ex.StopAll();
 		Engine.Run(1);
@@ -244,11 +211,7 @@ public class ExampleTests : AppTest {
 
 	[Fact]
 	public void CarouselViewTestFillsTheCarouselAndLogsSelections() {
-		GameObject tree = Build("{'name':'Canvas','components':[{'type':'RectTransform','sizeDelta':[1080,600]}],'children':[" +
-			"{'name':'Carousel','components':[{'type':'RectTransform','sizeDelta':[300,300]},{'type':'CustomScrollRect','content':'Carousel/Content'},{'type':'CarouselView','content':'Carousel/Content'}]," +
-			"'children':[{'name':'Content','components':[{'type':'RectTransform'}]}]}]}");
 		var ex = Example<CarouselViewTest>();
-		ex.carouselView = tree.GetComponentInChildren<CarouselView>();
 		Engine.Step();
 		Transform content = ex.carouselView.content.transform;
 		Assert.Equal(12, content.childCount);
@@ -260,14 +223,10 @@ public class ExampleTests : AppTest {
 
 	[Fact]
 	public void ScrollScaleTestSizesItemsByTheirDistanceFromTheCentre() {
-		Func<string, int, string> item = (n, x) => "{'name':'" + n + "','components':[{'type':'RectTransform','anchoredPosition':[" + x + ",0]},{'type':'ScrollTestItem','image':'Examples/Content/" + n + "/Image'}]," +
-			"'children':[{'name':'Image','components':[{'type':'RectTransform','sizeDelta':[100,100]}]}]}";
-		GameObject tree = Build("{'name':'Canvas','components':[{'type':'RectTransform','sizeDelta':[1080,600]}],'children':[" +
-			"{'name':'Examples','components':[{'type':'RectTransform','sizeDelta':[200,200]},{'type':'CustomScrollRect','content':'Examples/Content'},{'type':'ScrollScaleTest','content':'Examples/Content','itemWidth':200}]," +
-			"'children':[{'name':'Content','components':[{'type':'RectTransform','sizeDelta':[480,200]}],'children':[" + item("A", -200) + "," + item("B", 0) + "," + item("C", 200) + "]}]}]}");
+		GameObject tree = MainScene.Example(typeof(ScrollScaleTest));
 		Engine.Step();
-		var scroll = tree.GetComponentInChildren<CustomScrollRect>();
-		Func<string, float> size = n => tree.transform.Find("Examples/Content/" + n + "/Image").GetComponent<RectTransform>().sizeDelta.x;
+		var scroll = tree.GetComponent<CustomScrollRect>();
+		Func<string, float> size = n => tree.transform.Find("Content/" + n + "/Image").GetComponent<RectTransform>().sizeDelta.x;
 		Func<float, float[]> at = x => { scroll.normalizedPosition = new Vector2(x, 0f); Engine.Step(); return new[] { size("A"), size("B"), size("C") }.Select(v => (float)Math.Round(v, 2)).ToArray(); };
 		// Three items 200 wide: the centre is at x -140 at the start, 140 at the end and 0 in the middle.
 		Assert.Equal(new[] { 95.5f, 89.5f, 74.5f }, at(0f));
@@ -277,9 +236,7 @@ public class ExampleTests : AppTest {
 
 	[Fact]
 	public void VideoTestGuiButtonsDriveTheScenesRecorder() {
-		BuildScene();
-		Capture capture = Find<Capture>();
-		Example<VideoTestGUI>();
+		Capture capture = Example<VideoTestGUI>().gameObject.GetComponentInChildren<Capture>();
 		Engine.Step();
 		Click("Start Recording");
 		Assert.True(capture.isRecording);
@@ -297,27 +254,18 @@ public class ExampleTests : AppTest {
 
 	[Fact]
 	public void DebugMenuSwitchesPanels() {
-		string panel = "'components':[{'type':'RectTransform','anchoredPosition':[606,0]},{'type':'MenuPanel','backButton':'{0}/Back'}],'children':[{'name':'Back','components':[{'type':'Button'}]}]";
-		GameObject menu = Build("{'name':'Menu','components':[{'type':'RectTransform'},{'type':'MenuController','mainMenuPanel':'Main','textTestPanel':'Text','imageTestPanel':'Image'," +
-			"'captureTestPanel':'Capture','carouselTestPanel':'Carousel','textTestBtn':'Main/TextBtn','carouselTestBtn':'Main/CarouselBtn','imageTestBtn':'Main/ImageBtn','captureTestBtn':'Main/CaptureBtn'}],'children':[" +
-			"{'name':'Main','components':[{'type':'RectTransform'},{'type':'MenuPanel'}],'children':[{'name':'TextBtn','components':[{'type':'Button'}]},{'name':'CarouselBtn','components':[{'type':'Button'}]}," +
-			"{'name':'ImageBtn','components':[{'type':'Button'}]},{'name':'CaptureBtn','components':[{'type':'Button'}]}]}," +
-			"{'name':'Text'," + panel.Replace("{0}", "Text") + "},{'name':'Image'," + panel.Replace("{0}", "Image") + "},{'name':'Carousel'," + panel.Replace("{0}", "Carousel") + "}," +
-			"{'name':'Capture','components':[{'type':'RectTransform','anchoredPosition':[606,0]},{'type':'CapturePanel','backButton':'Capture/Back','trackedHeadModel':'Head','renderCameras':['Cam1','Cam2'],'tracker':'Tracker'}]," +
-			"'children':[{'name':'Back','components':[{'type':'Button'}]}]}," +
-			"{'name':'Head','active':false},{'name':'Cam1','components':[{'type':'Camera'}]},{'name':'Cam2','components':[{'type':'Camera'}]},{'name':'Tracker','components':[{'type':'Tracker'}]}]}");
-		menu.name = "Examples";
+		GameObject menu = MainScene.Example(typeof(MenuController));
 		Engine.Step();
 		Func<string, Vector2> at = n => Child(menu, n).GetComponent<RectTransform>().anchoredPosition;
-		Assert.True(Engine.Click(Child(menu, "Main/TextBtn")));
+		Assert.True(Engine.Click(Child(menu, "Main/CarouselButton")));
 		Engine.Run(1);
 		Assert.Equal(new Vector2(-606, 0), at("Main"));
-		Assert.Equal(Vector2.zero, at("Text"));
-		Assert.True(Engine.Click(Child(menu, "Text/Back")));
+		Assert.Equal(Vector2.zero, at("Carousel"));
+		Assert.True(Engine.Click(Child(menu, "Carousel/Back")));
 		Engine.Run(1);
 		Assert.Equal(Vector2.zero, at("Main"));
-		Assert.Equal(new Vector2(-606, 0), at("Text"));
-		Assert.True(Engine.Click(Child(menu, "Main/CaptureBtn")));
+		Assert.Equal(new Vector2(-606, 0), at("Carousel"));
+		Assert.True(Engine.Click(Child(menu, "Main/CaptureButton")));
 		Engine.Run(1);
 		Assert.Equal(Vector2.zero, at("Capture"));
 		var capture = menu.GetComponentInChildren<CapturePanel>();

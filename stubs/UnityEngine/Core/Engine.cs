@@ -15,7 +15,8 @@ namespace UnityEngine {
 		internal static List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		internal static List<Coroutine> routines = new List<Coroutine>();
 		internal static List<Object> destroyQueue = new List<Object>();
-		internal static List<string> guiClicks = new List<string>();
+		internal static List<string> guiClicks = new List<string>(), guiLabels = new List<string>();
+		internal static int guiLabel;
 		internal static bool creating;
 		internal static int frame;
 		// Outstanding HTTP requests of any client in the process (HttpClient metrics): a frame waiting on them lets real time pass.
@@ -28,7 +29,7 @@ namespace UnityEngine {
 		public static void Reset(string persistentDataPath, string dataPath) {
 			foreach (Coroutine c in routines) c.done = true;
 			foreach (GameObject go in objects.ToArray()) Kill(go, false);
-			objects.Clear(); behaviours.Clear(); routines.Clear(); destroyQueue.Clear(); guiClicks.Clear(); OpenedUrls.Clear();
+			objects.Clear(); behaviours.Clear(); routines.Clear(); destroyQueue.Clear(); guiClicks.Clear(); guiLabels.Clear(); OpenedUrls.Clear();
 			frame = 0; QuitRequested = false; idleWorkers = BusyWorkers();
 			Time.time = 0; Time.deltaTime = 0; Time.frameCount = 0;
 			Random.rng = new System.Random(1);
@@ -69,6 +70,7 @@ namespace UnityEngine {
 				if (cam == null || !cam.enabled) continue;
 				foreach (Component c in go.comps.ToArray()) if (c is MonoBehaviour mb && mb.running) Call(mb, "OnPostRender");
 			}
+			guiLabel = 0;
 			Broadcast("OnGUI");
 			RunRoutines(true);
 			while (destroyQueue.Count > 0) {

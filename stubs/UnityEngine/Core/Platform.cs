@@ -95,10 +95,15 @@ namespace UnityEngine {
 	}
 
 	public sealed class GUILayoutOption { }
-	// Immediate-mode GUI: draws nothing; Button returns true once for each label posted by Engine.ClickGui.
+	// Immediate-mode GUI: draws nothing; Button returns true once for each label posted by Engine.ClickGui; a Label logs its
+	// text when it differs from what the same label (the n-th of the frame's OnGUI pass) showed last.
 	public class GUILayout {
 		public static bool Button(string text, params GUILayoutOption[] options) { return Engine.guiClicks.Remove(text); }
-		public static void Label(string text, params GUILayoutOption[] options) { }
+		public static void Label(string text, params GUILayoutOption[] options) {
+			if (Engine.guiLabel == Engine.guiLabels.Count) Engine.guiLabels.Add(null);
+			if (Engine.guiLabels[Engine.guiLabel] != text) Debug.Log("GUILayout.Label: " + text);
+			Engine.guiLabels[Engine.guiLabel++] = text;
+		}
 		public static void Space(float pixels) { }
 		public static void BeginHorizontal(params GUILayoutOption[] options) { }
 		public static void EndHorizontal() { }

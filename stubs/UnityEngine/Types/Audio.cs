@@ -1,4 +1,4 @@
-// Part of the Unity engine stand-in: audio clips (length from the WAV header), sources timed by game time, mixers as plain state (nothing is heard).
+// Part of the Unity engine stand-in: audio clips (length from the WAV header), sources timed by game time (Play logs the clip), mixers as plain state (nothing is heard).
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -57,6 +57,7 @@ namespace UnityEngine {
 		public void Play() {
 			Advance();
 			if (c == null) return;
+			Debug.Log("AudioSource: play " + c.name);
 			if (!playing) pos = pos < c.length ? pos : 0;
 			playing = true; paused = false; startedAt = Time.time - pos;
 		}
