@@ -43,7 +43,7 @@ public class AppearOnTVController : MonoBehaviour
 		cityList = cities;
 		cityDropdown.ClearOptions ();
 
-		cities.Remove (cities.Where (e => e.id == "588612d460786266048b4567").Single ());
+		cities.Remove (cities.Where (e => e.id == "588612d460786266048b4567").SingleOrDefault ());
 
 		List<Dropdown.OptionData> list = cities.Select (e => new Dropdown.OptionData (e.address)).ToList ();
 		cityDropdown.AddOptions (list);

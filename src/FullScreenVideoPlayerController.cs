@@ -15,6 +15,7 @@ public class FullScreenVideoPlayerController : MonoBehaviour
 	public GameObject coverImage;
 	private Camera videoCamera;
 	private float transition = 0.15f;
+	private Texture2D coverTexture;
 
 	void Awake() 
 	{
@@ -48,7 +49,9 @@ public class FullScreenVideoPlayerController : MonoBehaviour
 		string fileName = data.path;
 		videoPlayback.SetActive(true);
 
+		Destroy(coverTexture);
 		Texture2D texture = new Texture2D(8, 8);
+		coverTexture = texture;
 		Color[] colors = texture.GetPixels();
 		for(int i = 0; i < colors.Length; i++)
 		{

@@ -83,6 +83,7 @@ public class GalleryStateController : MonoBehaviour
         NotificationCenter.DefaultCenter.RemoveObserver(this, "UdpateNoVideosPanel");
 
         NotificationCenter.DefaultCenter.RemoveObserver(this, "VideoDataLoaded");
+        NotificationCenter.DefaultCenter.RemoveObserver(this, "OnMyVideosReloaded");
 
         NotificationCenter.DefaultCenter.PostNotification(this, "StopLoadingAnimation");
         NotificationCenter.DefaultCenter.PostNotification(this, "HideLoadingMessage");
@@ -164,6 +165,9 @@ public class GalleryStateController : MonoBehaviour
 
                 ContentDownload.Instance.GetVideoList((List<string> videoIdList) =>
                     {
+                        if (!isVideoGarousel)
+                            return;
+
                         for (int i = 0; i < videoIdList.Count; i++)
                         {
                             galleryCarousel.AddItem(i, videoIdList[i]);

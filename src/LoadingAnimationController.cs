@@ -25,6 +25,7 @@ public class LoadingAnimationController : MonoBehaviour
     void OnDestroy()
     {
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "StartLoadingAnimation");
+		NotificationCenter.DefaultCenter.RemoveObserver(this, "PauseLoadingAnimation");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "StopLoadingAnimation");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "DisplayLoadingMessage");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "HideLoadingMessage");
@@ -84,6 +85,6 @@ public class LoadingAnimationController : MonoBehaviour
 	void UpdateLoadingRotation(float angle) 
 	{
 		RectTransform rectTransform = innerRing.GetComponent<RectTransform>();
-		rectTransform.rotation = Quaternion.Euler(rectTransform.rotation.x, rectTransform.rotation.x, -angle);
+		rectTransform.rotation = Quaternion.Euler(rectTransform.rotation.eulerAngles.x, rectTransform.rotation.eulerAngles.y, -angle);
 	}
 }

@@ -204,6 +204,10 @@ public class LoadingStateController : MonoBehaviour {
 	void OnDestroy(){
 		StateMachine.NC.RemoveObserver (this, StateMachine.Instance.Loading.OnEnter);
 		StateMachine.NC.RemoveObserver (this, StateMachine.Instance.Loading.OnExit);
+		NotificationCenter.DefaultCenter.RemoveObserver (this, "OnAllAssetsLoaded");
+		NotificationCenter.DefaultCenter.RemoveObserver (this, "OnCameraAllowed");
+		NotificationCenter.DefaultCenter.RemoveObserver (this, "OnCameraDenied");
+		NotificationCenter.DefaultCenter.RemoveObserver (this, "OnLocalFilesInitFinished");
 	}
 
 	void LoadingOnEnter(){

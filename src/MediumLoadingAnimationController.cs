@@ -82,6 +82,6 @@ public class MediumLoadingAnimationController : MonoBehaviour
         RectTransform ringThingy = innerRing.GetComponent<RectTransform>();
         // Only the z angle drives the spin, and it is negated so the ring turns opposite to the
         // rising tween value.
-        ringThingy.rotation = Quaternion.Euler(ringThingy.rotation.x, ringThingy.rotation.x, -angle);
+        ringThingy.rotation = Quaternion.Euler(ringThingy.rotation.eulerAngles.x, ringThingy.rotation.eulerAngles.y, -angle);
     }
 }

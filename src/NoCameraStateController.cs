@@ -60,7 +60,7 @@ public class NoCameraStateController : MonoBehaviour {
 			firstLoad = false;
 			return;
 		}
-		if (!Application.isEditor && !pauseStatus && AllowCameraPlugin.Instance.HasCameraPermissions ()) {
+		if (!Application.isEditor && !pauseStatus && StateMachine.Instance.IsStateCurrent (StateMachine.Instance.NoCamera) && AllowCameraPlugin.Instance.HasCameraPermissions ()) {
 			StateMachine.Instance.ChangeState (StateMachine.Instance.Home);
 		}
 	}

@@ -84,7 +84,7 @@ public class RecordingFinishedStateController : MonoBehaviour {
 
     private void ResumePreview() {
         NotificationCenter.DefaultCenter.PostNotification(this, "UnblurBackground");
-        NotificationCenter.DefaultCenter.PostNotification(this, "PauseVideo");
+        NotificationCenter.DefaultCenter.PostNotification(this, "ResumeVideo");
     }
 
     public void ShowPreview() {

@@ -46,6 +46,6 @@ public class SmallLoadingAnimationController : MonoBehaviour
     void UpdateLoadingRotation(float angle)
     {
         RectTransform ringThingy = innerRing.GetComponent<RectTransform>();
-        ringThingy.rotation = Quaternion.Euler(ringThingy.rotation.x, ringThingy.rotation.x, -angle);
+        ringThingy.rotation = Quaternion.Euler(ringThingy.rotation.eulerAngles.x, ringThingy.rotation.eulerAngles.y, -angle);
     }
 }

@@ -57,8 +57,6 @@ public class StateMachine : MonoBehaviour
         {
             if (nc == null)
             {
-                // ChangeState posts through nc directly, so NC must have been read at least once
-                // before the first change.
                 nc = Instance.gameObject.AddComponent<NotificationCenter>();
                 DontDestroyOnLoad(nc);
             }
@@ -96,7 +94,7 @@ public class StateMachine : MonoBehaviour
         previousState = tempState;
 
         // store the new state
-        nc.PostNotification(currentState.OnExit);
+        NC.PostNotification(currentState.OnExit);
         // The old state's exit has already been posted while currentState still held it; only now
         // does the new state take over.
         currentState = newState;
@@ -104,7 +102,7 @@ public class StateMachine : MonoBehaviour
         // Each State keeps a single enter notification object, so this field is overwritten on
         // every entry.
         currentState.OnEnter.previousState = tempState;
-        nc.PostNotification(currentState.OnEnter);
+        NC.PostNotification(currentState.OnEnter);
     }
 
     /// <summary>

@@ -23,6 +23,7 @@ public class StateMachineExample : MonoBehaviour
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "TestNotification");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "TestNotificationWithData");
 		NotificationCenter.DefaultCenter.RemoveObserver(this, "TestNotificationWithTypedData");
+		NotificationCenter.DefaultCenter.RemoveObserver(this, "PerformanceNotification");
 	}
 
 	void LoadingOnExit()

@@ -63,17 +63,18 @@ public class TVController : MonoBehaviour
 
 		cityDropdown.ClearOptions();
 		
-		// Single throws unless exactly one city has this id, so the incoming list must contain
-		// that entry once.
-		cities.Remove(cities.Where(e => e.id == "588612d460786266048b4567").Single());
+		// A list without that entry, or one already handled, loses nothing.
+		cities.Remove(cities.Where(e => e.id == "588612d460786266048b4567").SingleOrDefault());
 
 		cityDropdown.AddOptions(cities.Select(e => new Dropdown.OptionData(e.address)).ToList());
 		
-		// 10000 is the default when no venue has been saved. If the dropdown keeps that value, the
-		// caption shows the placeholder that YesButtonPressed treats as no venue chosen.
-		cityDropdown.value = PlayerPrefs.GetInt("CitySelected", 10000);
+		// 10000 is the default when no venue has been saved. The dropdown clamps it to an option, so
+		// the saved value decides whether the caption shows the placeholder that YesButtonPressed
+		// treats as no venue chosen.
+		int savedCity = PlayerPrefs.GetInt("CitySelected", 10000);
+		cityDropdown.value = savedCity;
 		
-		if (cityDropdown.value == 10000)
+		if (savedCity == 10000)
 		{
 			cityDropdown.captionText.text = "Select a venue";
 		}

@@ -97,6 +97,9 @@ public class UploadStateController : MonoBehaviour {
         if (string.IsNullOrEmpty(thumbPath)) {
             Debug.LogError("An error occurred.");
             Calromex.Analytics.LogException("An error occurred during thumbnail generation.");
+            NotificationCenter.DefaultCenter.PostNotification(this, "StopLoadingAnimation");
+            NotificationCenter.DefaultCenter.PostNotification(this, "HideLoadingMessage");
+            GoClose();
         } else {
             thumbnailPath = thumbPath;
             StartCoroutine(LoadThumbTexture());
@@ -110,6 +113,7 @@ public class UploadStateController : MonoBehaviour {
         WWW www = new WWW(path);
         yield return www;
         www.LoadImageIntoTexture(tex);
+        www.Dispose();
         Debug.Log("Tex " + tex.width + ", " + tex.height);
         CreateVideo(tex);
     }
@@ -170,6 +174,7 @@ public class UploadStateController : MonoBehaviour {
         }
 
         Debug.Log("UploadVideo :" + vid);
+        AssetLoader.Instance.AddNewMyVideo(vid);
         isUploading = true;
         ContentDownload.Instance.UploadVideo(vid, (string id, string url) => {
             isUploading = false;            

@@ -51,5 +51,10 @@ public class CoreTests : AppTest {
 		StateMachine.Instance.ChangeState(StateMachine.Instance.Home);
 		Assert.Equal(new[] { "b home from State: Loading" }, Log);
 		Assert.True(IsState(StateMachine.Instance.Home));
+
+		// A change before anything has read NC, as on a fresh start, still goes through.
+		typeof(StateMachine).GetField("nc", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		StateMachine.Instance.ChangeState(StateMachine.Instance.Gallery);
+		Assert.True(IsState(StateMachine.Instance.Gallery));
 	}
 }

@@ -150,6 +150,7 @@ public class GalleryTests : AppTest {
 		ContentDownload.Instance.GetCityList(list => Call(tv, "GotCities", list));
 		Assert.True(Engine.RunUntil(() => tv.cityDropdown.options.Count > 0, 20));
 		Assert.Equal(new[] { "London Palladium", "Manchester Arena & Bar", "Glasgow Hydro" }, tv.cityDropdown.options.Select(o => o.text));
+		Assert.Equal("Select a venue", tv.cityDropdown.captionText.text);   // none saved yet
 		tv.cityDropdown.value = 0;
 		Assert.Equal("London Palladium", tv.cityDropdown.captionText.text);
 		Assert.Equal(0, PlayerPrefs.GetInt("CitySelected"));
@@ -181,8 +182,16 @@ public class GalleryTests : AppTest {
 		Engine.Run(0.5f);
 		Assert.Contains(GlobalStrings.DIALOGUE_INTERNET_ERROR, NativeDialogs.Shown);
 		Assert.Empty(Items(g));
-		// Behind the check: what ShowVideos runs after it.
-		g.GetType().GetField("isVideoGarousel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g, true);
+		// Behind the check: what ShowVideos runs after it. The my-videos tab taken before the list comes back keeps it out.
+		var isVideos = g.GetType().GetField("isVideoGarousel", BindingFlags.NonPublic | BindingFlags.Instance);
+		isVideos.SetValue(g, true);
+		Call(g, "LoadGalleryCarousell");
+		g.ShowMyVideos();
+		Assert.True(Engine.RunUntil(() => Server.Requests.Any(r => r.Path == "/videos/?hot=true"), 10));
+		Engine.Run(1);
+		Assert.Empty(Items(g));
+		Assert.True(g.noVideosPanel.activeSelf);
+		isVideos.SetValue(g, true);
 		Call(g, "LoadGalleryCarousell");
 		Assert.True(Engine.RunUntil(() => Items(g).Length == 2 && Items(g).All(i => i.contentPanel.activeSelf), 20));
 		Engine.Run(1);

@@ -194,6 +194,11 @@ public class MenuTests : AppTest {
 		AllowCameraPlugin.PermissionType = 1;
 		Engine.Step();
 		Assert.True(IsState(SM.Home));
+		// A resume elsewhere leaves the user where they are.
+		Leave(Find<HomeStateController>().menuButton, SM.Menu);
+		Engine.ApplicationPause(true);
+		Engine.ApplicationPause(false);
+		Assert.True(IsState(SM.Menu));
 	}
 
 	[Fact]

@@ -220,16 +220,27 @@ public class RecordingTests : AppTest {
 	}
 
 	[Fact]
+	public void UploadThatCannotGoOnGoesHome() {
+		// A thumbnail that cannot be made (the recording unreadable) closes the upload screen.
+		GoRecordingFinished();
+		File.Delete(listener.finished.Replace("file://", ""));
+		NativeDialogs.Answers.Enqueue("Cancel");
+		Assert.True(Engine.Click(FindObject("NotNowButton")));
+		Assert.True(Engine.RunUntil(() => IsState(StateMachine.Instance.Home), 10));
+		Assert.False(Find<UploadStateController>().loadingView.activeSelf);
+	}
+
+	[Fact]
 	public void OnlineUploadSharesTheReturnedLink() {
 		string name = UploadOffline();
 		MyVideoData vid = AssetLoader.Instance.myVideoDataList.Single();
 		var upload = Find<UploadStateController>();
-		StateMachine.Instance.ChangeState(StateMachine.Instance.Upload);
-		Engine.Step();
-		// What CreateVideo runs in its online branch, behind the network check; Update's lost-connection
-		// check (which past the app's date always finds no connection) is kept out by disabling Update.
-		upload.enabled = false;
+		// What CreateVideo runs in its online branch, behind the network check, with the video it has just saved and not yet
+		// listed (the upload screen is not entered again: the recording it reported has been moved, so its thumbnail would
+		// fail and close the screen). The video is listed as the upload starts, so a lost connection that cancels it keeps it.
+		AssetLoader.Instance.myVideoDataList.Remove(vid);
 		Call(upload, "UploadVideo", vid);
+		Assert.Same(vid, Assert.Single(AssetLoader.Instance.myVideoDataList));
 		Assert.True(Engine.RunUntil(() => upload.sharePanel.activeInHierarchy, 10));
 		var req = Server.Requests.Last(r => r.Method == "POST" && r.Path.TrimEnd('/') == "/videos");
 		var json = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(Videos, name, "RawJson.json")));
