@@ -73,7 +73,8 @@ public class AudioManager : MonoBehaviour
             }
         }
 
-        currentMusicSource = null;
+        if (currentMusicSource != null && currentMusicSource.clip == audio)
+            currentMusicSource = null;
     }
 
     public void StopAllMusic()
@@ -113,7 +114,7 @@ public class AudioManager : MonoBehaviour
     public void PlaySound(AudioClip audio)
     {
         AudioSource source = GetSoundAudioSource();
-        source.volume = musicVolumeMax;
+        source.volume = soundVolumeMax;
         source.loop = false;
         source.clip = audio;
         source.Play();
@@ -153,7 +154,7 @@ public class AudioManager : MonoBehaviour
 
     void FadeInAudio(AudioClip audio, AudioSource source, bool loop, bool paused = false)
     {
-        LeanTween.value(gameObject, 0, soundVolumeMax, fadeTime).setOnStart(() =>
+        LeanTween.value(gameObject, 0, musicVolumeMax, fadeTime).setOnStart(() =>
         {
             source.loop = loop;
             source.clip = audio;

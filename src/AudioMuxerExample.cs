@@ -29,6 +29,13 @@ public class AudioMuxerExample : MonoBehaviour
 			yield return null;
 		}
 
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			Debug.Log("Download failed: " + www.error);
+			www.Dispose();
+			yield break;
+		}
+
 		// Substring keeps the leading slash, so a URL ending in /TestAudio.wav is saved to
 		// persistentDataPath + "/TestAudio.wav".
 		string path = Application.persistentDataPath + url.Substring(url.LastIndexOf("/"));
@@ -47,6 +54,13 @@ public class AudioMuxerExample : MonoBehaviour
 		{
 			Debug.Log("Downloading video file: " + www.progress);
 			yield return null;
+		}
+
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			Debug.Log("Download failed: " + www.error);
+			www.Dispose();
+			yield break;
 		}
 
 		string path = Application.persistentDataPath + url.Substring(url.LastIndexOf("/"));

@@ -59,8 +59,10 @@ public class DeviceHelper : MonoBehaviour {
 		{
 			using (var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity);
-				year = CalromexLib.Call<int>("getDeviceYear");
+				using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity))
+				{
+					year = CalromexLib.Call<int>("getDeviceYear");
+				}
 			}
 		}
 
@@ -166,7 +168,7 @@ public class DeviceHelper : MonoBehaviour {
 /// <summary>
 /// Device resolution class holds the vactual camera resolutiona and encoding.
 /// </summary>
-public class DeviceResolution : MonoBehaviour {
+public class DeviceResolution {
 
 	/// <summary>
 	/// Argument order is camera width, camera height, video width, video height. The values are

@@ -25,9 +25,16 @@ public class ThumbnailExample : MonoBehaviour
 	{		
 		WWW www = new WWW(url);
 		yield return www;
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			Debug.Log ("An error occurred: " + www.error);
+			www.Dispose();
+			yield break;
+		}
 		string fullPath = Application.persistentDataPath + "/sample_video.mp4";
 
 		System.IO.File.WriteAllBytes(fullPath, www.bytes);
+		www.Dispose();
 
 		Debug.Log ("Path: " + fullPath);
 
@@ -56,6 +63,7 @@ public class ThumbnailExample : MonoBehaviour
 		WWW www = new WWW(path);
 		yield return www;
 		www.LoadImageIntoTexture (tex);
+		www.Dispose ();
 
 		Debug.Log ("Tex " + tex.width + ", " + tex.height);
 

@@ -43,13 +43,18 @@ public class ExampleTests : AppTest {
 	[Fact]
 	public void ProfanityFilterChecksTextAgainstTheDownloadedList() {
 		var ex = Example<ProfanityFilterExample>();
+		// Before the list has arrived no text is flagged.
+		Assert.Contains("Does 'Lorem Cock Blah' contains profanity? No.", Logged(() => ex.SendMessage("ProfanityTest")));
 		string log = RunUntilLogged("ProfanityFilter.Initialize()");
 		Assert.True(Wait(() => Server.Requests.Any(r => r.Path == "/files/profanity_list.json")));
-		Assert.True(Wait(() => (log += Logged(() => ex.SendMessage("ProfanityTest"))).Contains("Does")), log);
+		Assert.True(Wait(() => (log = Logged(() => ex.SendMessage("ProfanityTest"))).Contains("Yes")), log);
 		string[] yes = { "Lorem Cock Blah", "Lorem Ipcuntsum Blah", "Lorem IpCUNTsum Blah", "h293hb1tch0193u", "nananaf u c k e rbababa", "hohom0f00001010101", "23764mo-fo shaha aha aha ", "Lorem s.o.b. ipsum", "Lorem sh!+ ipsum", "s_h_i_t" };
 		foreach (string t in yes) Assert.Contains("Does '" + t + "' contains profanity? Yes.", log);
 		Assert.Contains("Does 'Lorem Ipsum Blah' contains profanity? No.", log);
 		Assert.Contains("Does 'Lorem sh!b ipsum' contains profanity? No.", log);
+		// The list's "a$$" is matched as written, not as two end anchors.
+		Assert.True(Calromex.ProfanityFilter.ContainsProfanity("Lorem a$$ ipsum"));
+		Assert.False(Calromex.ProfanityFilter.ContainsProfanity("Lorem ipsum sofa"));
 	}
 
 	[Fact]

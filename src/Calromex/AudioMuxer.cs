@@ -23,10 +23,12 @@ namespace Calromex {
 			{
 				using (var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity);
-					// Paths and the three audio settings are forwarded unchanged; the example
-					// passes 96000, 24000 and 2 channels.
-					CalromexLib.Call("encodePcmToAac", pcmFile, aacFile, bitRate, sampleRate, channels);
+					using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity))
+					{
+						// Paths and the three audio settings are forwarded unchanged; the example
+						// passes 96000, 24000 and 2 channels.
+						CalromexLib.Call("encodePcmToAac", pcmFile, aacFile, bitRate, sampleRate, channels);
+					}
 				}
 			}
 		}
@@ -43,8 +45,10 @@ namespace Calromex {
 			{
 				using (var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity);
-					CalromexLib.Call("muxAudioIntoMp4", sourceVideoPath, sourceAudioPath, destinationVideoPath);
+					using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity))
+					{
+						CalromexLib.Call("muxAudioIntoMp4", sourceVideoPath, sourceAudioPath, destinationVideoPath);
+					}
 				}
 			}
 		}

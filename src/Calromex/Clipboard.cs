@@ -11,9 +11,10 @@ namespace Calromex {
 			{
 				using (var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity);
-					
-					CalromexLib.Call("copyToClipboard", content, confirmationMessage);
+					using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity))
+					{
+						CalromexLib.Call("copyToClipboard", content, confirmationMessage);
+					}
 				}
 			}
 		}

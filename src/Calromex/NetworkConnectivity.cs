@@ -22,8 +22,9 @@ namespace Calromex {
 
 			using (var actClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer")) {
 				using (var activity = actClass.GetStatic<AndroidJavaObject>("currentActivity")) {
-					AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity);
-					status = CalromexLib.Call<int>("checkNetworkConnectivity");
+					using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", activity)) {
+						status = CalromexLib.Call<int>("checkNetworkConnectivity");
+					}
 				}
 			}
 

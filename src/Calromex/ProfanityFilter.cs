@@ -1,7 +1,7 @@
 /*
  * Downloads a JSON word list, joins the words into one regular expression of alternatives, and
  * tests text against it. Initialize only starts the asynchronous download. The regex exists only
- * after DownloadStringCompleted succeeds, so ContainsProfanity needs that to have happened first.
+ * after DownloadStringCompleted succeeds; until then ContainsProfanity finds no profanity.
  */
 using System;
 using System.Net;
@@ -46,14 +46,9 @@ namespace Calromex {
 				int totalWordsCount = profanityList.words.Count;
 				for (int i = 0; i < totalWordsCount; i++) {
 					string joinedWord = profanityList.words [i];
-					// Backslash is escaped first so that backslashes added by the later
-					// replacements are not doubled. For example "a.b" becomes "a\.b", which
-					// matches only a literal dot.
-					joinedWord = joinedWord.Replace ("\\", "\\\\")
-						.Replace (".", "\\.")
-						.Replace ("!", "\\!")
-						.Replace ("+", "\\+")
-						.Replace ("-", "\\-");
+					// Every metacharacter is escaped, so each word matches only itself. For example
+					// "a.b" becomes "a\.b", which matches only a literal dot.
+					joinedWord = Regex.Escape (joinedWord);
 
 					sb.Append (joinedWord);
 					if (i < totalWordsCount - 1) {
@@ -71,7 +66,7 @@ namespace Calromex {
 		public static bool ContainsProfanity(String text){
 			// Text is lowercased but the pattern is not, so only lowercase list entries can match.
 			// Matching is by substring, so a listed word inside a longer word also counts.
-			return profaneRegex.IsMatch(text.ToLower());
+			return profaneRegex != null && profaneRegex.IsMatch(text.ToLower());
 		}
 
 		[Serializable]

@@ -16,8 +16,10 @@ namespace Calromex
 			{
 				using (AndroidJavaObject ca = unityClass.GetStatic<AndroidJavaObject>("currentActivity"))
 				{
-					AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", new object[]{ca});
-					CalromexLib.Call("generateThumbnail", new object[]{videoPath,seconds,width,height, receivingGameObject, onCompleteHandler});
+					using (AndroidJavaObject CalromexLib = new AndroidJavaObject("com.ixvotra.calromex.CalromexLib", new object[]{ca}))
+					{
+						CalromexLib.Call("generateThumbnail", new object[]{videoPath,seconds,width,height, receivingGameObject, onCompleteHandler});
+					}
 				}
 			}
 		}
