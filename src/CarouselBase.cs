@@ -179,7 +179,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     }
 
     public bool IsCarouselMoving() {
-        if (scrollRect.velocity.x > Mathf.Abs(0)) {
+        if (Mathf.Abs(scrollRect.velocity.x) > 0) {
             return true;
         }
 
@@ -188,6 +188,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
 
     public virtual void OnPointerDown(PointerEventData eventData) {
         isAutoSnap = false;
+        LeanTween.cancel(tweenID);
     }
 
     public virtual void AddItem(int position, object itemData) {
@@ -256,7 +257,8 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     /// Tween length in seconds equals the normalized distance, with speedMin as the floor: going
     /// from 0 to 0.5 takes 0.5 s, and going from 0.5 to 0.55 takes 0.2 s with the default. The
     /// non-animated branch is a zero-length tween, so the position still goes through
-    /// OnScrollTweenUpdate and OnScrollTweenComplete.
+    /// OnScrollTweenUpdate and OnScrollTweenComplete. A running snap is cancelled first, as a press
+    /// cancels it, so only one tween writes the position.
     /// </summary>
     public virtual void ScrollToItem(int i, float delay = 0f, bool animate = true) {
         if (GetItemCount() == 0) {
@@ -273,6 +275,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
             time = speedMin;
         }
 
+        LeanTween.cancel(tweenID);
         if (animate) {
             tweenID = LeanTween.value(gameObject, startPosition, endPosition, time)
                 .setEase(LeanTweenType.easeOutSine)
@@ -504,14 +507,15 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
     /// Inverse of GetXRelativeToPosition: the item's offset from the first item, divided by the
     /// scrollable width. In the five-item example, item 2 gives 140 / 280 = 0.5. The (item / count)
     /// term is integer division and is 0 for every index below count. An empty carousel would
-    /// divide by zero there, which is why ScrollToItem returns early.
+    /// divide by zero there, which is why ScrollToItem returns early. A single item has no
+    /// scrollable width, so its position is 0.
     /// </summary>
     public virtual float GetXPositionToItem(int item) {
         int count = GetItemCount();
         float totalWidth = GetTotalWidth() - itemWidth;
 
         float deltaX = (((float)item * (itemWidth * scaleMin)) - ((item / count) * itemWidth)) + ((float)item * itemPadding);
-        float normX = deltaX / totalWidth;
+        float normX = totalWidth > 0f ? deltaX / totalWidth : 0f;
         return normX;
     }
 

@@ -229,6 +229,7 @@ public class CustomCarousel : CarouselBase {
 
     public override void OnPointerDown(PointerEventData eventData) {
         isAutoSnap = false;
+        LeanTween.cancel(tweenID);
         pointerDownTime = Time.time;
         pointerIsDown = true;
     }
@@ -311,7 +312,7 @@ public class CustomCarousel : CarouselBase {
         float itemX = CalculateItemX(item);
         selectedAux = item;
 
-        return itemX / totalWidth;
+        return totalWidth > 0f ? itemX / totalWidth : 0f;
     }
 
     private float CalculateItemX(int item) {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class MusicCarousel : CarouselBase
@@ -13,7 +14,7 @@ public class MusicCarousel : CarouselBase
 		private int selectedItem;
 		private List<float> itemPositions;
 		private List<MusicCarouselItem> musicItems;
-		private List<RectTransform> itemRects;
+		private List<RectTransform> itemRects = new List<RectTransform> ();
 		private RectTransform contentRectT;
 		private bool tweening;
 		private bool velocityChanged;
@@ -129,6 +130,12 @@ public class MusicCarousel : CarouselBase
 				scrollingItem = i;
 				tweening = true;
 				base.ScrollToItem (i, delay, animate);
+		}
+
+		public override void OnPointerDown (PointerEventData eventData)
+		{
+				base.OnPointerDown (eventData);
+				tweening = false;
 		}
 
 		public override void UpdateItemsForPosition (Vector2 position)
@@ -276,7 +283,7 @@ public class MusicCarousel : CarouselBase
 						}
 						if (tweening) {
 								LeanTween.cancel (tweenID);
-								ScrollToItem (scrollingItem - 1, 0, true);
+								ScrollToItem ((scrollingItem - 1 + GetItemCount ()) % GetItemCount (), 0, true);
 						}
 				}
 		}

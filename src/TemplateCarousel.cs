@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public class TemplateCarousel : CarouselBase
@@ -21,7 +22,7 @@ public class TemplateCarousel : CarouselBase
 		private int scrollingItem;
 
 		private float itemExtent;
-		private List<RectTransform> itemRects;
+		private List<RectTransform> itemRects = new List<RectTransform> ();
 
 		private void Awake ()
 		{
@@ -120,6 +121,12 @@ public class TemplateCarousel : CarouselBase
 				base.ScrollToItem (i, delay, animate);
 		}
 
+
+		public override void OnPointerDown (PointerEventData eventData)
+		{
+				base.OnPointerDown (eventData);
+				tweening = false;
+		}
 
 		public override void UpdateItemsForPosition (Vector2 position)
 		{
@@ -246,7 +253,7 @@ public class TemplateCarousel : CarouselBase
 
 						if (tweening) {
 								LeanTween.cancel (tweenID);
-								ScrollToItem (scrollingItem - 1, 0, true);
+								ScrollToItem ((scrollingItem - 1 + GetItemCount ()) % GetItemCount (), 0, true);
 						}
 				}
 		}

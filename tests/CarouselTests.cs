@@ -1,6 +1,11 @@
-// The carousel geometry that CarouselBase's comments spell out, with the numbers they give.
+// The carousel geometry that CarouselBase's comments spell out, with the numbers they give; the snaps, presses and frames of the carousels.
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class CarouselTests : AppTest {
@@ -62,6 +67,86 @@ public class CarouselTests : AppTest {
 		Engine.Run(0.2f);
 		Assert.True(row.IsItemSelected(2));
 		Assert.Equal(0.5f, row.GetComponent<CustomScrollRect>().horizontalNormalizedPosition, 3);
+	}
+
+	// One item has nothing to scroll: its stop is the start, not 0 / 0.
+	[Fact]
+	public void OneItemStopsAtTheStart() {
+		var row = Build(100, 100);
+		row.Init();
+		row.AddItem(0, new Dictionary<string, string> { { "order", "0" } });
+		Engine.Step();
+		Assert.Equal(0f, row.GetXPositionToItem(0));
+	}
+
+	// A second tap while a snap runs takes over from it; a press stops it, so the drag alone moves the row,
+	// and moving left counts as moving.
+	[Fact]
+	public void ALaterTapOrAPressTakesOverARunningSnap() {
+		var row = Build(100, 100);
+		row.Init();
+		for (int i = 0; i < 5; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() } });
+		Engine.Step();
+		var items = row.content.GetComponentsInChildren<CarouselItem>();
+		Engine.Click(items[4].gameObject);
+		Engine.Run(0.2f);
+		Engine.Click(items[1].gameObject);
+		Engine.Run(1.5f);
+		Assert.True(row.IsItemSelected(1));
+		Engine.Click(items[4].gameObject);
+		Engine.Run(0.2f);
+		var content = row.content.GetComponent<RectTransform>();
+		float x = content.anchoredPosition.x;
+		Drag(items[0], -50);
+		Assert.Equal(x - 50, content.anchoredPosition.x, 1);
+		Assert.True(row.IsCarouselMoving());
+	}
+
+	// The home screen's template carousel: a press on a template during its snap stops the snap, also when the drag
+	// makes the row loop, so the template follows the finger.
+	[Fact]
+	public void APressStopsTheTemplateSnapAcrossALoop() {
+		GoHome();
+		var carousel = Find<HomeStateController>().templateCarousel;
+		var item = carousel.content.GetComponentsInChildren<TemplateCarouselItem>().First(i => i.label.GetComponent<Text>().text == "AppleHead");
+		Engine.Click(item.gameObject);
+		Engine.Step();
+		float x = CenterX(item);
+		Drag(item, 350);
+		Assert.Equal(x + 350, CenterX(item), 1);
+	}
+
+	// Frames before the first item is added: the looping carousels scale an empty row.
+	[Fact]
+	public void LoopingCarouselsRunFramesBeforeTheirFirstItem() {
+		var panel = new GameObject("Panel");
+		panel.AddComponent<RectTransform>();
+		panel.SetActive(false);
+		MainScene.Carousel<TemplateCarousel>("TemplateCarousel", panel.transform, 300, 300);
+		MainScene.Carousel<MusicCarousel>("MusicCarousel", panel.transform, 300, 300);
+		var log = new StringWriter();
+		TextWriter stdout = Console.Out;
+		Console.SetOut(log);
+		try { panel.SetActive(true); Engine.Step(); } finally { Console.SetOut(stdout); }
+		Assert.DoesNotContain("Exception", log.ToString());
+	}
+
+	// A press on the item and a drag of dx in five frames.
+	static void Drag(CarouselItemBase item, float dx) {
+		var e = new PointerEventData();
+		item.OnPointerDown(e);
+		item.OnBeginDrag(e);
+		for (int i = 1; i <= 5; i++) {
+			e.position = new Vector2(dx * i / 5, 0);
+			item.OnDrag(e);
+			Engine.Step();
+		}
+	}
+
+	static float CenterX(Component c) {
+		var corners = new Vector3[4];
+		c.GetComponent<RectTransform>().GetWorldCorners(corners);
+		return (corners[0].x + corners[3].x) / 2;
 	}
 
 	[Fact]
