@@ -323,6 +323,7 @@ public partial class AssetLoader : MonoBehaviour {
         }
         if (prefabName == null) {
             Debug.Log("No Prefab found in AssetBundle!");
+            bundle.Unload(false);
             musicBundleLoads--;
             yield break;
         }
@@ -388,6 +389,7 @@ public partial class AssetLoader : MonoBehaviour {
         AssetBundle bundle = www.assetBundle;
         if (bundle == null) {
             Debug.LogWarning("Failed to load AssetBundle of path: " + path + ", with error: " + www.error);
+            www.Dispose();
             templateBundleLoads--;
             yield break;
         }
@@ -403,6 +405,8 @@ public partial class AssetLoader : MonoBehaviour {
         }
         if (prefabName == null) {
             Debug.LogWarning("No Prefab found in AssetBundle!");
+            bundle.Unload(false);
+            www.Dispose();
             templateBundleLoads--;
             yield break;
         }
@@ -468,6 +472,7 @@ public partial class AssetLoader : MonoBehaviour {
                 yield return www;
                 if (!string.IsNullOrEmpty(www.error)) {
                     Debug.LogError("Error: " + www.error + " From: " + www.url);
+                    continue;
                 }
 
                 string directory = Path.GetDirectoryName(peristantFilePath);

@@ -21,8 +21,8 @@ public class CMSRequestTests : MonoBehaviour {
     private bool isMissing;
     private string status;
     /// <summary>
-    /// Built in Start and set to null by VideoDeleted. The edit and delete buttons check it for
-    /// null before calling.
+    /// Built in Start and set to null by VideoDeleted. The upload, edit and delete buttons check it
+    /// for null before calling.
     /// </summary>
     private MyVideoData videoUploaded;
 
@@ -101,7 +101,7 @@ public class CMSRequestTests : MonoBehaviour {
         GUILayout.Label("Missing? " + isMissing );
         GUILayout.Space(20);
         GUILayout.Label("Status: " + status);
-        if(GUILayout.Button("Upload video"))
+        if(GUILayout.Button("Upload video") && videoUploaded != null)
         {
             ContentDownload.Instance.UploadVideo(videoUploaded,VideoUploadComplete);
         }
@@ -131,6 +131,8 @@ public class CMSRequestTests : MonoBehaviour {
     void VideoUploadComplete(string newVid,string url)
     {
         print("Receiverd vid upload id: " + newVid);
+        if (videoUploaded == null)
+            return;
         videoUploaded.data.id = newVid;
         videoUploaded.data.shareUrl = url;
     }

@@ -21,13 +21,16 @@ public class CMSRequests
 
     public void CancelAllCurrentRequests()
     {
-        for (int i = 0; i < asyncRequests.Count; i++)
+        lock (asyncRequests)
         {
-            RestRequestAsyncHandle handle = asyncRequests[i];
-            handle.Abort();
-        }
+            for (int i = 0; i < asyncRequests.Count; i++)
+            {
+                RestRequestAsyncHandle handle = asyncRequests[i];
+                handle.Abort();
+            }
 
-        asyncRequests.Clear();
+            asyncRequests.Clear();
+        }
     }
 
     // End points
@@ -429,6 +432,8 @@ public class CMSRequests
                 else
                 {
                     Debug.LogError("Error from server: " + parse.message + " Code: " + parse.code + " URL: " + endPoint);
+                    if (OnError != null)
+                        OnError(parse.message);
                 }
 
                 if (onComplete != null)
@@ -436,15 +441,17 @@ public class CMSRequests
             }
             else
             {
+                if (OnError != null)
+                    OnError(response.ErrorMessage ?? response.StatusDescription);
                 if (onComplete != null)
                     onComplete(null);
             }
 
-            asyncRequests.Remove(asyncHandle);
+            lock (asyncRequests) asyncRequests.Remove(asyncHandle);
 
         });
 
-        asyncRequests.Add(asyncHandle);
+        lock (asyncRequests) asyncRequests.Add(asyncHandle);
     }
 
     private void ExecuteGet(RestRequest request, string endPoint, Action<Dictionary<string, object>> onComplete)
@@ -495,7 +502,8 @@ public class CMSRequests
                 else
                 {
                     Debug.LogError("Error from server: " + parse.message + " Code: " + parse.code);
-                 
+                    if (OnError != null)
+                        OnError(parse.message);
                 }
 
                 if (onComplete != null)
@@ -504,14 +512,16 @@ public class CMSRequests
             }
             else
             {
+                if (OnError != null)
+                    OnError(response.ErrorMessage ?? response.StatusDescription);
                 onComplete(null);
             }
 
-            asyncRequests.Remove(asyncHandle);
+            lock (asyncRequests) asyncRequests.Remove(asyncHandle);
      
         });
 
-        asyncRequests.Add(asyncHandle);
+        lock (asyncRequests) asyncRequests.Add(asyncHandle);
     }
 
     public bool MyRemoteCertificateValidationCallback(System.Object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)

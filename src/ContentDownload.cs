@@ -228,10 +228,9 @@ public class ContentDownload : MonoBehaviour
                 }
 
 
-                var existingTimestamps = downloadedAssets.Select(e => e.timeStamp);
-                var newTimestamps = remoteList.Select(e => e.lastModified);
+                var existingTimestamps = downloadedAssets.ToLookup(e => e.id, e => e.timeStamp);
 
-                if (newTimestamps.Any((e) => existingTimestamps.Any((i) => e > i)))
+                if (remoteList.Any((e) => existingTimestamps[e.id].Any((i) => e.lastModified > i)))
                 {
                     hasNewItem = true;
                 }
@@ -359,10 +358,9 @@ public class ContentDownload : MonoBehaviour
 
 
 
-                var existingTimestamps = downloadedAssets.Select(e => e.timeStamp);
-                var newTimestamps = remoteList.Select(e => e.lastModified);
+                var existingTimestamps = downloadedAssets.ToLookup(e => e.id, e => e.timeStamp);
 
-                if (newTimestamps.Any((e) => existingTimestamps.Any((i) => e > i)))
+                if (remoteList.Any((e) => existingTimestamps[e.id].Any((i) => e.lastModified > i)))
                 {
                     hasNewItem = true;
                 }
@@ -440,6 +438,7 @@ public class ContentDownload : MonoBehaviour
             File.Delete(DOWNLOADED_ASSETS_DB_PATH);
         }
 
+        ClearFiles();
     }
 
     /// <summary>
@@ -642,6 +641,9 @@ public class ContentDownload : MonoBehaviour
             }
         }
 
+        // Items changed on the server since their download are downloaded again.
+        sourceOnlyIdNotDownloaded.AddRange(remoteAssets.Where(e => downloadedFiles.Any(d => d.id == e.id && e.lastModified > d.timeStamp)).Select(e => e.id));
+
         // DOWNLOAD TEMPLATES
         for (int i = 0; i < sourceOnlyIdNotDownloaded.Count(); i++)
         {
@@ -656,12 +658,15 @@ public class ContentDownload : MonoBehaviour
 
             // download them.
             yield return StartCoroutine(DownloadAsset(assetToDownload.fileURL, jsonPath, assetToDownload.id));
+            if (downloadFailed)
+                continue;
 
             assetToDownload.SetIsNew(true);
 
             FireOverallProgress((i + 1f) / (float)sourceOnlyIdNotDownloaded.Count());
 
             // Update the DownloadedIDs.TXT database
+            ClearAssetFromDownloadedList(assetToDownload.id);
             UpdateDownloadedAsset(new DownloadabeAsset(assetToDownload.id, jsonPath, DateTime.Now, assetToDownload.locked));
         }
 
@@ -738,6 +743,9 @@ public class ContentDownload : MonoBehaviour
             }
         }
 
+        // Items changed on the server since their download are downloaded again.
+        sourceOnlyIdNotDownloaded.AddRange(remoteAssets.Where(e => downloadedFiles.Any(d => d.id == e.id && e.lastModified > d.timeStamp)).Select(e => e.id));
+
         // DOWNLOAD AUDIO
         for (int i = 0; i < sourceOnlyIdNotDownloaded.Count(); i++)
         {
@@ -752,12 +760,15 @@ public class ContentDownload : MonoBehaviour
 
             // download them.
             yield return StartCoroutine(DownloadAsset(assetToDownload.fileURL, audioPath, assetToDownload.id));
+            if (downloadFailed)
+                continue;
 
             FireOverallProgress((i + 1f) / (float)sourceOnlyIdNotDownloaded.Count());
 
             assetToDownload.SetIsNew(true);
 
             // Update the DownloadedIDs.TXT database
+            ClearAssetFromDownloadedList(assetToDownload.id);
             UpdateDownloadedAsset(new DownloadabeAsset(assetToDownload.id, audioPath, DateTime.Now, assetToDownload.locked));
 
         }
@@ -767,6 +778,8 @@ public class ContentDownload : MonoBehaviour
             FireDownloadsComplete();
         }
     }
+
+    bool downloadFailed;
 
     /// <summary>
     /// Routine to download an asset file from an external server. Writes the file to a local directory.
@@ -789,6 +802,7 @@ public class ContentDownload : MonoBehaviour
 
         yield return www;
 
+        downloadFailed = !string.IsNullOrEmpty(www.error);
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.LogError(www.error + ": " + www.url);
@@ -1070,7 +1084,7 @@ public class ContentDownload : MonoBehaviour
     #region Request
     void RequestEditTVStatus(MyVideoData videoData, bool onTvStatus, Action onComplete = null)
     {
-        cms.EditOnTvStatus(deviceToken, userId, videoData.data.id, videoData.data.appearOnTv, videoData.data.userContact, () =>
+        cms.EditOnTvStatus(deviceToken, userId, videoData.data.id, onTvStatus, videoData.data.userContact, () =>
         {
             if (onComplete != null)
             {

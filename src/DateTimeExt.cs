@@ -16,6 +16,6 @@ public static class DateTimeExt
 	public static long ToUnixTime(this DateTime date)
 	{
 		var epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-		return Convert.ToInt64((date - epoch).TotalSeconds);
+		return Convert.ToInt64((date.ToUniversalTime() - epoch).TotalSeconds);
 	}
 }
