@@ -86,7 +86,7 @@ public class AppleHeadTemplate : TemplateCommon
 
     public override void Dispose()
     {
-        m_initialised = true;
+        m_initialised = false;
         m_effect.gameObject.SetActive(false);
 
 		if (m_tracker != null)

@@ -159,7 +159,7 @@ public class DiverTemplate : TemplateCommon
          m_drainageTimer -= Time.deltaTime;
          float t = Mathf.Clamp01( 1.0f - m_drainageTimer / m_totalDrainageTime );
          Debug.Log( "DiverTemplate: Update() -- draining timer = " + m_drainageTimer + " t = " + t );
-         m_waterTank.transform.position = Vector3.Slerp( m_startPos, m_endPos, t );
+         m_waterTank.transform.position = Vector3.Lerp( m_startPos, m_endPos, t );
       }
    }
 

@@ -9,7 +9,9 @@ public class HairFollower : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 
-      children = root.GetComponentsInChildren<Transform>();
+      children = new Transform[root.childCount];
+      for(int i = 0; i < children.Length; i++)
+         children[i] = root.GetChild(i);
       curPosition = follow.position;
       lastPosition = curPosition;
    }

@@ -151,9 +151,10 @@ public class HeadBangerTemplate : TemplateCommon
 						this.animators[i].clip.SampleAnimation( this.animators[i].gameObject , 0f );
 					}
 					
+					float lastTimer = this.timers[i];
 					this.timers[i] -= Time.deltaTime;
 					
-					if ( this.timers[i] < 0 && this.timers[i] > -0.1f )
+					if ( this.timers[i] < 0 && lastTimer >= 0 )
 					{
 						this.animators[i].Play( "Take 001" );
 						

@@ -132,9 +132,6 @@ public class PartyPaintTemplate : TemplateCommon
 
 	private void UpdateEffectParameters()
 	{
-		m_effectBlend = 1.0f;
-		m_flashTimer = 0.0f;
-
 		float maskIntensity = m_faceMaskBaseIntensity * m_effectBlend;
 
 		foreach ( Renderer renderer in trackedMeshes )

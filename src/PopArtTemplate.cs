@@ -28,6 +28,7 @@ public class PopArtTemplate : TemplateCommon
 	private MediaPlayerCtrl currentVidPlayer;
 	private MeshRenderer currentMeshRender;
 	private Coroutine vidRoutine;
+	private Texture2D coverTexture;
 
 	[ SerializeField]
 	private Material m_popArtMaterial;
@@ -70,6 +71,8 @@ public class PopArtTemplate : TemplateCommon
 			currentVidPlayer.UnLoad();
 			currentMeshRender.enabled = false;
 		}
+
+		Destroy( coverTexture );
 
 		if ( vidRoutine != null )
 		{
@@ -172,9 +175,11 @@ public class PopArtTemplate : TemplateCommon
 		currentVidPlayer.OnReady -= HandleVidReady;
 		currentVidPlayer.OnReady += HandleVidReady;
     
+		currentVidPlayer.OnVideoError -= HandleVidError;
 		currentVidPlayer.OnVideoError += HandleVidError;
 
-		Texture2D blackTexture = new Texture2D(8, 8, TextureFormat.RGBA32, false);
+		Destroy(coverTexture);
+		Texture2D blackTexture = coverTexture = new Texture2D(8, 8, TextureFormat.RGBA32, false);
 
 		Color[] cols = blackTexture.GetPixels();
 

@@ -17,6 +17,11 @@ public class PuzzleCameraScreenGrab : MonoBehaviour
 	
 	}
 
+	void OnDestroy()
+	{
+		Destroy(ScreenGrabTexture);
+	}
+
 	void OnPostRender()
 	{
 		if(!GrabedScreen)

@@ -37,6 +37,7 @@ public class PuzzlePiece : MonoBehaviour
 		velocity = tweenVelocity;
 		m_currentVelocity = startVelocityPercentage * velocity;
 		m_tweenDirection = tweenDirection.normalized;
+		m_currentDistance = 0.0f;
 		isTweening = true;
 	}
 	

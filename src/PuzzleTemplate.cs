@@ -59,6 +59,7 @@ public class PuzzleTemplate : TemplateCommon {
 
     public override void Dispose() {
         Debug.Log("DISPOSE CALLED!!!!!");
+        StopAllCoroutines();
         PuzzlePicesWaitingToFall.AddRange(PuzzlePicesFalling);
         PuzzlePicesFalling.Clear();
         for (int i = 0; i < PuzzlePieces.Length; i++)
@@ -81,6 +82,7 @@ public class PuzzleTemplate : TemplateCommon {
 
     public override void Preview() {
         Debug.Log("PREVIE CALLED!!!!!");
+        StopAllCoroutines();
         StartCoroutine(BeginPuzzleFall());
     }
 

@@ -329,7 +329,8 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
 
         if (qualityLevel == QualityLevel.FullBake)
         {
-            // Create a copy of our mesh that contains the bake and apply to the puzzle piece
+            // Create a copy of our mesh that contains the bake and apply to the puzzle piece, destroying the previous copy
+            Destroy(m_puzzlePieceMeshFilter.mesh);
             m_puzzlePieceMeshFilter.mesh = CopyAndBakeMesh(m_trackedMeshFilters[0], m_BakedUVChannel);
         }
         else
@@ -458,7 +459,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         // Get the uvs we want to bake as a list
         List<Vector2> uvsAsList = CalculateBakeUVs(meshfilter);
         //Bake
-        copiedMesh.SetUVs(0, uvsAsList);
+        copiedMesh.SetUVs(targetUVChannel, uvsAsList);
 
         // Reassign the mesh
         return copiedMesh;
@@ -471,7 +472,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         meshfilter.mesh.vertices = sourceVerts;
 
         //Bake the uvs used as the basis for the vertex localization into the given uv channel (defaults to  uv2)
-        meshfilter.mesh.SetUVs(0, uvsAsList);
+        meshfilter.mesh.SetUVs(targetUVChannel, uvsAsList);
     }
 
     private void BakeUVIntoMesh(MeshFilter meshfilter, int targetUVChannel)
@@ -480,7 +481,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         List<Vector2> uvsAsList = CalculateBakeUVs(meshfilter);
 
         //Bake the uvs used as the basis for the vertex localization into the given uv channel (defaults to  uv2)
-        meshfilter.mesh.SetUVs(0, uvsAsList);
+        meshfilter.mesh.SetUVs(targetUVChannel, uvsAsList);
     }
 
 

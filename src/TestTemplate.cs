@@ -15,6 +15,7 @@ public class TestTemplate : TemplateBase
 	 
     public override void Stop()
     {
+        mouthOpenParticles.Stop(true);
         mouthOpenParticles.Clear();
     }
 

@@ -160,4 +160,59 @@ public class TemplateTests : AppTest {
 		Assert.All(t.trackedMeshes, r => Assert.Equal(0, r.gameObject.layer));
 		Assert.All(t.trackedObjects, o => Assert.Equal(0, o.layer));
 	}
+
+	// The puzzle previewed while its fall runs drops each piece once (no second fall indexing an empty list);
+	// a puzzle piece tweens out in full at each of the four steps of a baked sequence, not for one frame after the first.
+	[Fact]
+	public void PuzzlesDropEachPieceInFull() {
+		GoHome();
+		var errors = Errors(() => {
+			NC.PostNotification(null, "CreateTemplate", Data_(Tpl + "18"));
+			Engine.Run(3);
+			NC.PostNotification(null, "PreviewTemplate");
+			Engine.Run(30);
+		});
+		Assert.Empty(errors);
+		Assert.Equal(12, Field<List<GameObject>>(Active(), "PuzzlePicesFalling").Count);
+		var proto = Data_(Tpl + "19").Prefab.GetComponent<PuzzleTemplateV2_Prototype>();
+		FieldInfo quality = proto.GetType().GetField("qualityLevel", BindingFlags.Instance | BindingFlags.NonPublic);
+		quality.SetValue(proto, Enum.Parse(quality.FieldType, "FullBake"));   // the inspector's setting
+		NC.PostNotification(null, "CreateTemplate", Data_(Tpl + "19"));
+		var piece = Active().GetComponentsInChildren<PuzzlePiece>(true).First();
+		var tweens = new List<int>();   // frames of each tween
+		bool was = false;
+		Assert.Empty(Errors(() => {
+			for (int f = 0; f < 14 * 30; f++) {
+				Engine.Step();
+				if (piece.isTweening && !was) tweens.Add(0);
+				if (piece.isTweening) tweens[tweens.Count - 1]++;
+				was = piece.isTweening;
+			}
+		}));
+		Assert.Equal(4, tweens.Count);
+		Assert.All(tweens, n => Assert.True(n > 5, "a tween ended after " + n + " frames"));
+	}
+
+	// Party paint shows the flash while its animator drives the flash timer; each hair strand of Harajuku moves once
+	// with its face (its root's children, not again for each parent).
+	[Fact]
+	public void AnimatedAndFollowingPartsTrackTheirDrivers() {
+		Tracker.TrackedFaces = 2;
+		GoHome();
+		NC.PostNotification(null, "CreateTemplate", Data_(Tpl + "15"));
+		var t = Active();
+		Engine.Step();
+		GameObject flash = t.transform.Find("FlashEffect").gameObject;
+		Assert.False(flash.activeSelf);
+		t.GetType().GetField("m_flashTimer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(t, 0.5f);   // as the animator writes it
+		Engine.Step();
+		Assert.True(flash.activeSelf, "the animated flash was overwritten");
+		NC.PostNotification(null, "CreateTemplate", Data_(Tpl + "12"));
+		t = Active();
+		Engine.Run(1);
+		for (int i = 0; i < 2; i++) {
+			Transform hair = t.trackedObjects[i].transform;
+			Assert.Equal(-0.08f + t.trackedMeshes[i].transform.position.x, (hair.Find("Strands/PigtailL").position - hair.Find("Wig").position).x, 3);
+		}
+	}
 }
