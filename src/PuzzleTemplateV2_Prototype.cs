@@ -459,7 +459,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         // Get the uvs we want to bake as a list
         List<Vector2> uvsAsList = CalculateBakeUVs(meshfilter);
         //Bake
-        copiedMesh.SetUVs(targetUVChannel, uvsAsList);
+        copiedMesh.SetUVs(0, uvsAsList);
 
         // Reassign the mesh
         return copiedMesh;
@@ -472,7 +472,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         meshfilter.mesh.vertices = sourceVerts;
 
         //Bake the uvs used as the basis for the vertex localization into the given uv channel (defaults to  uv2)
-        meshfilter.mesh.SetUVs(targetUVChannel, uvsAsList);
+        meshfilter.mesh.SetUVs(0, uvsAsList);
     }
 
     private void BakeUVIntoMesh(MeshFilter meshfilter, int targetUVChannel)
@@ -481,7 +481,7 @@ public class PuzzleTemplateV2_Prototype : TemplateCommon {
         List<Vector2> uvsAsList = CalculateBakeUVs(meshfilter);
 
         //Bake the uvs used as the basis for the vertex localization into the given uv channel (defaults to  uv2)
-        meshfilter.mesh.SetUVs(targetUVChannel, uvsAsList);
+        meshfilter.mesh.SetUVs(0, uvsAsList);
     }
 
 
