@@ -779,6 +779,7 @@ public class ContentDownload : MonoBehaviour
         }
     }
 
+    // Whether the last DownloadAsset failed, so the routines do not record it.
     bool downloadFailed;
 
     /// <summary>

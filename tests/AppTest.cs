@@ -61,6 +61,15 @@ public abstract class AppTest : IDisposable {
 		return target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
 	}
 
+	// Runs the frames with the engine's log captured; returns its error and exception lines.
+	protected static System.Collections.Generic.List<string> Errors(Action run) {
+		TextWriter stdout = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try { run(); } finally { Console.SetOut(stdout); }
+		return log.ToString().Split('\n').Where(l => l.StartsWith("Error:") || l.StartsWith("Exception:")).ToList();
+	}
+
 	protected static T Field<T>(object target, string name) {
 		return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 	}

@@ -1,7 +1,5 @@
 // The carousel geometry that CarouselBase's comments spell out, with the numbers they give; the snaps, presses and frames of the carousels.
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,6 +19,15 @@ public class CarouselTests : AppTest {
 		panel.AddComponent<RectTransform>().sizeDelta = new Vector2(1000, 1000);
 		var row = MainScene.Carousel<Row>("Carousel", panel.transform, itemWidth, itemHeight);
 		row.is16by9 = is16by9;
+		return row;
+	}
+
+	// A row of 100-wide items after Init, with count items added.
+	static Row Filled(int count) {
+		var row = Build(100, 100);
+		row.Init();
+		for (int i = 0; i < count; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() } });
+		Engine.Step();
 		return row;
 	}
 
@@ -56,10 +63,7 @@ public class CarouselTests : AppTest {
 	// The snap tween lasts the normalized distance (0 → 0.5: 0.5 s), and lands on the item.
 	[Fact]
 	public void ScrollToItemTakesTheNormalizedDistanceInSeconds() {
-		var row = Build(100, 100);
-		row.Init();
-		for (int i = 0; i < 5; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() } });
-		Engine.Step();
+		var row = Filled(5);
 		row.ScrollToItem(2);
 		Engine.Run(0.4f);
 		Assert.False(row.IsItemSelected(2));
@@ -72,10 +76,7 @@ public class CarouselTests : AppTest {
 	// One item has nothing to scroll: its stop is the start, not 0 / 0.
 	[Fact]
 	public void OneItemStopsAtTheStart() {
-		var row = Build(100, 100);
-		row.Init();
-		row.AddItem(0, new Dictionary<string, string> { { "order", "0" } });
-		Engine.Step();
+		var row = Filled(1);
 		Assert.Equal(0f, row.GetXPositionToItem(0));
 	}
 
@@ -83,10 +84,7 @@ public class CarouselTests : AppTest {
 	// and moving left counts as moving.
 	[Fact]
 	public void ALaterTapOrAPressTakesOverARunningSnap() {
-		var row = Build(100, 100);
-		row.Init();
-		for (int i = 0; i < 5; i++) row.AddItem(i, new Dictionary<string, string> { { "order", i.ToString() } });
-		Engine.Step();
+		var row = Filled(5);
 		var items = row.content.GetComponentsInChildren<CarouselItem>();
 		Engine.Click(items[4].gameObject);
 		Engine.Run(0.2f);
@@ -124,11 +122,7 @@ public class CarouselTests : AppTest {
 		panel.SetActive(false);
 		MainScene.Carousel<TemplateCarousel>("TemplateCarousel", panel.transform, 300, 300);
 		MainScene.Carousel<MusicCarousel>("MusicCarousel", panel.transform, 300, 300);
-		var log = new StringWriter();
-		TextWriter stdout = Console.Out;
-		Console.SetOut(log);
-		try { panel.SetActive(true); Engine.Step(); } finally { Console.SetOut(stdout); }
-		Assert.DoesNotContain("Exception", log.ToString());
+		Assert.Empty(Errors(() => { panel.SetActive(true); Engine.Step(); }));
 	}
 
 	// A press on the item and a drag of dx in five frames.

@@ -35,15 +35,6 @@ public class TemplateTests : AppTest {
 		return c;
 	}
 
-	// Runs the frames with the engine's log captured; returns its error and exception lines.
-	static List<string> Errors(Action run) {
-		TextWriter stdout = Console.Out;
-		var log = new StringWriter();
-		Console.SetOut(log);
-		try { run(); } finally { Console.SetOut(stdout); }
-		return log.ToString().Split('\n').Where(l => l.StartsWith("Error:") || l.StartsWith("Exception:")).ToList();
-	}
-
 	// Templates whose Update shows the faces in view (x < 9999) and hides the parked ones.
 	static readonly string[] Hides = ("Alien DayOfTheDead DiscoHead Diver FlowerPower GlamRock Gold Harajuku HeadBanger Octopus PartyPaint PopArt "
 		+ "PuzzleV2_Prototype Reindeer Seventies TeddyBoy").Split(' ');
