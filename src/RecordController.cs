@@ -94,7 +94,7 @@ public class RecordController : MonoBehaviour
             string directoryPath = Application.persistentDataPath + "/MyVideoAssets";
             // Stamped at stop time rather than start time, so this name differs from the captured
             // file at filePath.
-            string muxonVideoPath = directoryPath + "/Video_" + System.DateTime.Now.ToString("ddMMyy_HHmmss_fff") + ".mp4";
+            string muxedVideoPath = directoryPath + "/Video_" + System.DateTime.Now.ToString("ddMMyy_HHmmss_fff") + ".mp4";
 
             // The raw audio is read from a fixed path in persistent storage that this class never
             // writes, and the engine's current output sample rate is passed with it.
@@ -106,18 +106,18 @@ public class RecordController : MonoBehaviour
                 2);
 
             // The captured video at filePath supplies the picture and the AAC supplies the sound;
-            // the result is written to muxonVideoPath.
+            // the result is written to muxedVideoPath.
             Calromex.AudioMuxer.MuxAudioIntoMp4(
                 filePath,
                 aacAudio,
-                muxonVideoPath);
+                muxedVideoPath);
 
             // The silent capture is removed once the mixed copy exists, so only the mixed file is
             // kept and reported.
             System.IO.File.Delete(filePath);
-            filePath = muxonVideoPath;
+            filePath = muxedVideoPath;
 
-            NotificationCenter.DefaultCenter.PostNotification(this, "FinishedScreenRecording", "file://" + muxonVideoPath);
+            NotificationCenter.DefaultCenter.PostNotification(this, "FinishedScreenRecording", "file://" + muxedVideoPath);
         }
         else
         {
