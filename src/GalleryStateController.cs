@@ -25,7 +25,7 @@ public class GalleryStateController : MonoBehaviour
     #endregion
 
     #region PrivateFields
-    private bool isVideoGarousel;
+    private bool isVideoCarousel;
     private List<VideoData> videoDataList;
     private List<MyVideoData> myVideoDataList;
     #endregion
@@ -154,7 +154,7 @@ public class GalleryStateController : MonoBehaviour
 
         TransitionsManager.Instance.FadeOutObject(galleryTabMenu, 0.0f, string.Empty, false, 0.0f);
 
-        if (isVideoGarousel)
+        if (isVideoCarousel)
         {
             if (videoDataList == null)
             {
@@ -165,7 +165,7 @@ public class GalleryStateController : MonoBehaviour
 
                 ContentDownload.Instance.GetVideoList((List<string> videoIdList) =>
                     {
-                        if (!isVideoGarousel)
+                        if (!isVideoCarousel)
                             return;
 
                         for (int i = 0; i < videoIdList.Count; i++)
@@ -243,7 +243,7 @@ public class GalleryStateController : MonoBehaviour
         Button myVideosBtn = myVideosButton.GetComponent<Button>();
         Button videosBtn = videosButton.GetComponent<Button>();
 
-        if (isVideoGarousel)
+        if (isVideoCarousel)
         {
             myVideosBtn.interactable = true;
             videosBtn.interactable = false;
@@ -287,7 +287,7 @@ public class GalleryStateController : MonoBehaviour
 
     public void ShowMyVideos()
     {
-        isVideoGarousel = false;
+        isVideoCarousel = false;
         LoadGalleryCarousell();
     }
 
@@ -301,7 +301,7 @@ public class GalleryStateController : MonoBehaviour
             return;
         }
 
-        isVideoGarousel = true;
+        isVideoCarousel = true;
         LoadGalleryCarousell();
     }
     #endregion

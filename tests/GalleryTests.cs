@@ -183,7 +183,7 @@ public class GalleryTests : AppTest {
 		Assert.Contains(GlobalStrings.DIALOGUE_INTERNET_ERROR, NativeDialogs.Shown);
 		Assert.Empty(Items(g));
 		// Behind the check: what ShowVideos runs after it. The my-videos tab taken before the list comes back keeps it out.
-		var isVideos = g.GetType().GetField("isVideoGarousel", BindingFlags.NonPublic | BindingFlags.Instance);
+		var isVideos = g.GetType().GetField("isVideoCarousel", BindingFlags.NonPublic | BindingFlags.Instance);
 		isVideos.SetValue(g, true);
 		Call(g, "LoadGalleryCarousell");
 		g.ShowMyVideos();
