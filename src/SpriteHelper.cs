@@ -53,9 +53,9 @@ public class SpriteHelper : MonoBehaviour {
 	/// Gets the sprite from atlas.
 	/// </summary>
 	/// <returns>The sprite from atlas.</returns>
-	/// <param name="namem">Namem.</param>
+	/// <param name="name">Name.</param>
 	/// <param name="atlas">Atlas.</param>
-	public Sprite GetSpriteFromAtlas(string namem,  string atlas)
+	public Sprite GetSpriteFromAtlas(string name,  string atlas)
 	{
 		// Same search as GetSprite, but the caller supplies the Resources path, such as
 		// "Atlas/sprite_sheet".
@@ -63,7 +63,7 @@ public class SpriteHelper : MonoBehaviour {
 
 		for (int i = 0; i < sprites.Length; i++)
 		{
-			if (sprites[i].name == namem)
+			if (sprites[i].name == name)
 			{
 				return sprites[i];
 			}
