@@ -15,9 +15,7 @@ public class AppSettings : MonoBehaviour
 
 	public static string GetAppStoreVersion ()
 	{
-		string version = string.Empty;
-
-		return version;
+		return string.Empty;
 	}
 
 	#endregion
