@@ -31,10 +31,10 @@ public class FrozenTemplateV2 : TemplateCommon
 
 
         Debug.Log("Frozen Inir VideoTexture size, Width: " + VideoTexture.width + " Height: " + VideoTexture.height);
-        Texture2D tessst = (Texture2D)videoRenderer.material.GetTexture("_BlendTex");
-        if (tessst != null)
+        Texture2D frozenVFXTexture = (Texture2D)videoRenderer.material.GetTexture("_BlendTex");
+        if (frozenVFXTexture != null)
         {
-            Debug.Log("new frozenVFXTexture size, Width: " + tessst.width + " Height: " + tessst.height);
+            Debug.Log("new frozenVFXTexture size, Width: " + frozenVFXTexture.width + " Height: " + frozenVFXTexture.height);
         }
         else
         {
