@@ -9,7 +9,7 @@ public class NoseVFX : MonoBehaviour {
 
     // Update is called once per frame
     void Update () {
-        float m_bloomLevel = 0.5f + 0.5f * (1.0f + Mathf.Sin(2.0f * Time.time));
-        m_material.SetFloat("_Alpha", m_bloomLevel);
+        float bloomLevel = 0.5f + 0.5f * (1.0f + Mathf.Sin(2.0f * Time.time));
+        m_material.SetFloat("_Alpha", bloomLevel);
     }
 }
