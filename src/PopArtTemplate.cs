@@ -179,16 +179,16 @@ public class PopArtTemplate : TemplateCommon
 		currentVidPlayer.OnVideoError += HandleVidError;
 
 		Destroy(coverTexture);
-		Texture2D blackTexture = coverTexture = new Texture2D(8, 8, TextureFormat.RGBA32, false);
+		coverTexture = new Texture2D(8, 8, TextureFormat.RGBA32, false);
 
-		Color[] cols = blackTexture.GetPixels();
+		Color[] cols = coverTexture.GetPixels();
 
 		for (int i = 0; i < cols.Length; i++)
 			cols[i] = Color.green;
 
-		blackTexture.SetPixels(cols);
-		blackTexture.Apply(false, true);
-		currentVidPlayer.SetCoverTexture(blackTexture);
+		coverTexture.SetPixels(cols);
+		coverTexture.Apply(false, true);
+		currentVidPlayer.SetCoverTexture(coverTexture);
 
 		currentVidPlayer.Load(randomVid);
     
