@@ -48,8 +48,8 @@ public class TemplateController : MonoBehaviour
 
     private void CreateTemplate(Notification noti)
     {
-        var temp = (TemplateData)noti.data;
-        CreateTemplate(temp);
+        var template = (TemplateData)noti.data;
+        CreateTemplate(template);
     }
 
     private void PrepareTemplate(Notification noti)
@@ -102,10 +102,10 @@ public class TemplateController : MonoBehaviour
 
 		// Instantiate and setup
 		var go = Instantiate(template.Prefab);
-		TemplateBase tt = go.GetComponent<TemplateBase>();
-        tt.Init(vidcam, objCam, vidRender, tracker);
+		TemplateBase newTemplate = go.GetComponent<TemplateBase>();
+        newTemplate.Init(vidcam, objCam, vidRender, tracker);
 		
-		activeTemplate = tt;
+		activeTemplate = newTemplate;
 
 		if(activeTemplate.trackedMeshes != null)
 		{
