@@ -38,11 +38,11 @@ public class PuzzleTemplate : TemplateCommon {
         PuzzlePiecesFallDirections = new Vector3[PuzzlePieces.Length];
         for (int i = 0; i < PuzzlePiecesFallDirections.Length; i++)
         {
-            Vector3 temp = Vector3.zero;
-            temp.x = Random.Range(-0.2f, 0.2f);
-            temp.y = Random.Range(-1.2f, -1.0f);
-            temp.z = Random.Range(-0.3f, -0.2f);
-            PuzzlePiecesFallDirections[i] = temp;
+            Vector3 fallDirection = Vector3.zero;
+            fallDirection.x = Random.Range(-0.2f, 0.2f);
+            fallDirection.y = Random.Range(-1.2f, -1.0f);
+            fallDirection.z = Random.Range(-0.3f, -0.2f);
+            PuzzlePiecesFallDirections[i] = fallDirection;
         }
         Camera camera = FindObjectOfType<Camera>();
         if(camera != null)
