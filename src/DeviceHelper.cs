@@ -129,10 +129,10 @@ public class DeviceHelper : MonoBehaviour {
 
 		// Width is derived from height and the screen ratio. A 1920x1080 landscape screen gives
 		// 720 * 1.778 ≈ 1280, while a 1080x1920 portrait screen gives round(720 * 0.5625) = 405.
-		int vidHeightModified = Mathf.RoundToInt(vidHeight * ratio);
+		int vidWidthModified = Mathf.RoundToInt(vidHeight * ratio);
 
 		// Camera and video get the same derived size, width first and then height.
-		return new DeviceResolution(vidHeightModified, vidHeight, vidHeightModified, vidHeight);
+		return new DeviceResolution(vidWidthModified, vidHeight, vidWidthModified, vidHeight);
 	}
 		
 	/// <summary>
