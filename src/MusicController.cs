@@ -150,11 +150,11 @@ public class MusicController : MonoBehaviour
                 // Once the last beat has been posted, nothing more is checked.
                 if (nextIndex < currentMusic.beatTimes.Count)
                 {
-                    float nextBeats = currentMusic.beatTimes[nextIndex];
+                    float nextBeatTime = currentMusic.beatTimes[nextIndex];
 
                     // At most one beat is posted per frame. With beat times 0.5 and 0.6 and a
                     // frame reading 0.7, index 0 posts on this frame and index 1 on the next.
-                    if (musicTime >= nextBeats)
+                    if (musicTime >= nextBeatTime)
                     {
                         NotificationCenter.DefaultCenter.PostNotification(this, "MusicBeatEvent");
 
