@@ -108,7 +108,7 @@ public class ContentDownload : MonoBehaviour
 
     public void ClearMusic()
     {
-        var list = GetDownloadedAssets().Where(e => e.path.Contains("/MusicAssets")).ToList() as List<DownloadabeAsset>;
+        var list = GetDownloadedAssets().Where(e => e.path.Contains("/MusicAssets")).ToList();
 
         foreach (var asset in list)
         {
@@ -663,7 +663,7 @@ public class ContentDownload : MonoBehaviour
 
             assetToDownload.SetIsNew(true);
 
-            FireOverallProgress((i + 1f) / (float)sourceOnlyIdNotDownloaded.Count());
+            FireOverallProgress((i + 1f) / sourceOnlyIdNotDownloaded.Count());
 
             // Update the DownloadedIDs.TXT database
             ClearAssetFromDownloadedList(assetToDownload.id);
@@ -763,7 +763,7 @@ public class ContentDownload : MonoBehaviour
             if (downloadFailed)
                 continue;
 
-            FireOverallProgress((i + 1f) / (float)sourceOnlyIdNotDownloaded.Count());
+            FireOverallProgress((i + 1f) / sourceOnlyIdNotDownloaded.Count());
 
             assetToDownload.SetIsNew(true);
 
@@ -942,7 +942,7 @@ public class ContentDownload : MonoBehaviour
 
         using (TextWriter tw = File.AppendText(DOWNLOADED_ASSETS_DB_PATH))
         {
-            downloadedAsset.path = downloadedAsset.path.Replace(Application.persistentDataPath.ToString(), string.Empty);
+            downloadedAsset.path = downloadedAsset.path.Replace(Application.persistentDataPath, string.Empty);
             string id = string.Format("{0}||{1}||{2}||{3}", downloadedAsset.id, downloadedAsset.path, downloadedAsset.timeStamp.ToUnixTime(), downloadedAsset.isLocked ? "1" : "0");
 
             tw.WriteLine(id);
@@ -962,7 +962,7 @@ public class ContentDownload : MonoBehaviour
         {
             for (int i = 0; i < downloadedAssets.Count; i++)
             {
-                downloadedAssets[i].path = downloadedAssets[i].path.Replace(Application.persistentDataPath.ToString(), string.Empty);
+                downloadedAssets[i].path = downloadedAssets[i].path.Replace(Application.persistentDataPath, string.Empty);
                 string id = string.Format("{0}||{1}||{2}||{3}", downloadedAssets[i].id, downloadedAssets[i].path, downloadedAssets[i].timeStamp.ToUnixTime(), downloadedAssets[i].isLocked ? "1" : "0");
 
 
