@@ -60,8 +60,8 @@ public class ContentDownload : MonoBehaviour
             if (_instance == null)
             {
                 // Create GameObject and add ContentDownload component
-                GameObject musicManagerGO = new GameObject("ContentDownload(Singleton)");
-                _instance = musicManagerGO.AddComponent<ContentDownload>();
+                GameObject contentDownloadGO = new GameObject("ContentDownload(Singleton)");
+                _instance = contentDownloadGO.AddComponent<ContentDownload>();
             }
             return _instance;
         }
@@ -123,9 +123,9 @@ public class ContentDownload : MonoBehaviour
     #endregion
 
     #region Error Handling
-    void Cms_OnError(string obj)
+    void Cms_OnError(string message)
     {
-        Debug.LogError("Error from CMSRequest: " + obj);
+        Debug.LogError("Error from CMSRequest: " + message);
     }
     #endregion
 
@@ -648,16 +648,16 @@ public class ContentDownload : MonoBehaviour
         for (int i = 0; i < sourceOnlyIdNotDownloaded.Count(); i++)
         {
             CMSRequests.TemplateJSON assetToDownload = remoteAssets.FirstOrDefault(e => e.id == sourceOnlyIdNotDownloaded[i]);
-            var jsonPath = Application.persistentDataPath + "/TemplateAssets/" + assetToDownload.id + assetToDownload.title + ".unityBundle";
+            var templatePath = Application.persistentDataPath + "/TemplateAssets/" + assetToDownload.id + assetToDownload.title + ".unityBundle";
 
-            if (!IsInsideFolder(jsonPath, Application.persistentDataPath + "/TemplateAssets"))
+            if (!IsInsideFolder(templatePath, Application.persistentDataPath + "/TemplateAssets"))
             {
                 Debug.LogError("Template file path is outside the template folder: " + assetToDownload.id);
                 continue;
             }
 
             // download them.
-            yield return StartCoroutine(DownloadAsset(assetToDownload.fileURL, jsonPath, assetToDownload.id));
+            yield return StartCoroutine(DownloadAsset(assetToDownload.fileURL, templatePath, assetToDownload.id));
             if (downloadFailed)
                 continue;
 
@@ -667,7 +667,7 @@ public class ContentDownload : MonoBehaviour
 
             // Update the DownloadedIDs.TXT database
             ClearAssetFromDownloadedList(assetToDownload.id);
-            UpdateDownloadedAsset(new DownloadabeAsset(assetToDownload.id, jsonPath, DateTime.Now, assetToDownload.locked));
+            UpdateDownloadedAsset(new DownloadabeAsset(assetToDownload.id, templatePath, DateTime.Now, assetToDownload.locked));
         }
 
         if (fireComplete)
@@ -943,9 +943,9 @@ public class ContentDownload : MonoBehaviour
         using (TextWriter tw = File.AppendText(DOWNLOADED_ASSETS_DB_PATH))
         {
             downloadedAsset.path = downloadedAsset.path.Replace(Application.persistentDataPath, string.Empty);
-            string id = string.Format("{0}||{1}||{2}||{3}", downloadedAsset.id, downloadedAsset.path, downloadedAsset.timeStamp.ToUnixTime(), downloadedAsset.isLocked ? "1" : "0");
+            string line = string.Format("{0}||{1}||{2}||{3}", downloadedAsset.id, downloadedAsset.path, downloadedAsset.timeStamp.ToUnixTime(), downloadedAsset.isLocked ? "1" : "0");
 
-            tw.WriteLine(id);
+            tw.WriteLine(line);
         }
     }
 
@@ -963,10 +963,10 @@ public class ContentDownload : MonoBehaviour
             for (int i = 0; i < downloadedAssets.Count; i++)
             {
                 downloadedAssets[i].path = downloadedAssets[i].path.Replace(Application.persistentDataPath, string.Empty);
-                string id = string.Format("{0}||{1}||{2}||{3}", downloadedAssets[i].id, downloadedAssets[i].path, downloadedAssets[i].timeStamp.ToUnixTime(), downloadedAssets[i].isLocked ? "1" : "0");
+                string line = string.Format("{0}||{1}||{2}||{3}", downloadedAssets[i].id, downloadedAssets[i].path, downloadedAssets[i].timeStamp.ToUnixTime(), downloadedAssets[i].isLocked ? "1" : "0");
 
 
-                tw.WriteLine(id);
+                tw.WriteLine(line);
             }
         }
 
