@@ -131,9 +131,9 @@ public partial class AssetLoader : MonoBehaviour {
         }
 
         List<SavedOrderItem> orderList = new List<SavedOrderItem>();
-        using (TextReader tw = File.OpenText(filePath)) {
+        using (TextReader tr = File.OpenText(filePath)) {
             string line = string.Empty;
-            while ((line = tw.ReadLine()) != null) {
+            while ((line = tr.ReadLine()) != null) {
                 if (!string.IsNullOrEmpty(line)) {
                     string[] values = line.Split(new[] { "||" }, System.StringSplitOptions.RemoveEmptyEntries);
                     orderList.Add(new SavedOrderItem(values[0], values[1]));
@@ -215,9 +215,9 @@ public partial class AssetLoader : MonoBehaviour {
         }
 
         List<SavedOrderItem> orderList = new List<SavedOrderItem>();
-        using (TextReader tw = File.OpenText(filePath)) {
+        using (TextReader tr = File.OpenText(filePath)) {
             string line = string.Empty;
-            while ((line = tw.ReadLine()) != null) {
+            while ((line = tr.ReadLine()) != null) {
                 if (!string.IsNullOrEmpty(line)) {
                     string[] values = line.Split(new[] { "||" }, System.StringSplitOptions.RemoveEmptyEntries);
                     orderList.Add(new SavedOrderItem(values[0], values[1]));
