@@ -18,8 +18,8 @@ public class CustomCarousel : CarouselBase {
 
     private enum CarouselState { IDLE, MOVING_RIGHT, MOVING_LEFT }
 
-    new protected const float SCALE_FACTOR = 0.2f;
-    new protected const float GAP_BETWEEN_ITEMS = 15f;
+    protected const float SCALE_FACTOR = 0.2f;
+    protected const float GAP_BETWEEN_ITEMS = 15f;
     private int prevCount = -1;
 
     // System that keeps track of what element in the
