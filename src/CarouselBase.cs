@@ -195,7 +195,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         
         // This x is provisional: UpdateDimensions below recomputes every item's x from its
         // data-driven position and also resets the scroll to the start.
-        float xPosition = (float)position * itemWidth * scaleMin;
+        float xPosition = position * itemWidth * scaleMin;
 
         GameObject item = Instantiate(Resources.Load("CarouselItem"), Vector3.zero, Quaternion.identity) as GameObject;
         item.transform.SetParent(content.transform);
@@ -514,7 +514,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         int count = GetItemCount();
         float totalWidth = GetTotalWidth() - itemWidth;
 
-        float deltaX = (((float)item * (itemWidth * scaleMin)) - ((item / count) * itemWidth)) + ((float)item * itemPadding);
+        float deltaX = ((item * (itemWidth * scaleMin)) - ((item / count) * itemWidth)) + (item * itemPadding);
         float normX = totalWidth > 0f ? deltaX / totalWidth : 0f;
         return normX;
     }

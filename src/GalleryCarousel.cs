@@ -9,7 +9,7 @@ public class GalleryCarousel : CarouselBase
 	
 	public override void AddItem(int position, object itemData)
 	{
-		float xValue = (float)(position * itemWidth * scaleMin);
+		float xValue = position * itemWidth * scaleMin;
 
 		var newItemPrefab = Resources.Load("GalleryCarouselItem");
 		GameObject item = (GameObject)Instantiate (newItemPrefab, Vector3.zero, Quaternion.identity);
@@ -22,8 +22,8 @@ public class GalleryCarousel : CarouselBase
 		
 		RectTransform rt = item.GetComponent<RectTransform>();
 		
-		rt.anchoredPosition = new Vector2((float)(xValue),0.0f);
-		rt.sizeDelta = new Vector2((float)itemWidth, (float)itemHeight);
+		rt.anchoredPosition = new Vector2(xValue,0.0f);
+		rt.sizeDelta = new Vector2(itemWidth, itemHeight);
 		
 		GalleryCarouselItem script = item.GetComponent<GalleryCarouselItem>();
 		MyVideoData myvideoData = itemData as MyVideoData;
@@ -73,7 +73,7 @@ public class GalleryCarousel : CarouselBase
 			GameObject item = content.transform.GetChild(i).gameObject;
 			GalleryCarouselItem script = item.GetComponent<GalleryCarouselItem>();
 			RectTransform rt=item.GetComponent<RectTransform>();
-			rt.anchoredPosition = new Vector2((float)(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset), rt.anchoredPosition.y);
+			rt.anchoredPosition = new Vector2(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset, rt.anchoredPosition.y);
 		}
 	}
 	
@@ -101,14 +101,14 @@ public class GalleryCarousel : CarouselBase
 					script.position--;
 					
 					RectTransform rt = item.GetComponent<RectTransform>();
-					Vector2 finalPos = new Vector2((float)(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset), rt.anchoredPosition.y);
+					Vector2 finalPos = new Vector2(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset, rt.anchoredPosition.y);
 					
 					MoveItemTo(item, itemCount, finalPos);
 					
 				} else {
 					RectTransform rt = item.GetComponent<RectTransform>();
 					
-					Vector2 finalPos = new Vector2((float)(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset), rt.anchoredPosition.y);
+					Vector2 finalPos = new Vector2(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset, rt.anchoredPosition.y);
 
 					MoveItemTo(item, itemCount, finalPos);
 				}

@@ -8,7 +8,7 @@ public class InfoCarousel : CarouselBase
 	
 	public void AddItem(int position, object itemData)
 	{
-		var xValue = (float)(position * itemWidth * scaleMin);
+		var xValue = position * itemWidth * scaleMin;
 
 		var newItemPrefab = Resources.Load("InfoCarouselItem");
 		GameObject item = (GameObject)Instantiate(newItemPrefab, Vector3.zero, Quaternion.identity);
@@ -20,8 +20,8 @@ public class InfoCarousel : CarouselBase
 		item.transform.localScale = new Vector3(1,1,1);
 
 		var rt = item.GetComponent<RectTransform>();
-		rt.anchoredPosition = new Vector2((float)(xValue),0.0f);
-		rt.sizeDelta = new Vector2((float)itemWidth, (float)itemHeight);
+		rt.anchoredPosition = new Vector2(xValue,0.0f);
+		rt.sizeDelta = new Vector2(itemWidth, itemHeight);
 
 		var script = item.GetComponent<InfoCarouselItem>();
 		script.InitWithPageData((InfoData)itemData, position, this);
@@ -31,7 +31,7 @@ public class InfoCarousel : CarouselBase
 	
 	public void AddExclusiveItem(int position, object itemData)
 	{
-		var xValue = (float)(position * itemWidth * scaleMin);
+		var xValue = position * itemWidth * scaleMin;
 
 		var newItemPrefab = Resources.Load("ExclusiveCarouselItem");
 		GameObject item = (GameObject)Instantiate(newItemPrefab, Vector3.zero, Quaternion.identity);
@@ -44,8 +44,8 @@ public class InfoCarousel : CarouselBase
 
 		var rt = item.GetComponent<RectTransform>();
 		
-		rt.anchoredPosition = new Vector2((float)(xValue),0.0f);
-		rt.sizeDelta = new Vector2((float)itemWidth, (float)itemHeight);
+		rt.anchoredPosition = new Vector2(xValue,0.0f);
+		rt.sizeDelta = new Vector2(itemWidth, itemHeight);
 
 		var script = item.GetComponent<InfoCarouselItem>();
 		script.InitWithPageData((InfoData)itemData, position, this);
@@ -75,7 +75,7 @@ public class InfoCarousel : CarouselBase
 			GameObject item = content.transform.GetChild(i).gameObject;
 			InfoCarouselItem script = item.GetComponent<InfoCarouselItem>();
 			RectTransform rt=item.GetComponent<RectTransform>();
-			rt.anchoredPosition = new Vector2((float)(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset), rt.anchoredPosition.y);
+			rt.anchoredPosition = new Vector2(script.position * itemWidth * scaleMin + (script.position * itemPadding) - xOffset, rt.anchoredPosition.y);
 		}
 	}
 	

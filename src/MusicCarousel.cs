@@ -49,7 +49,7 @@ public class MusicCarousel : CarouselBase
 				//Initialize item with its data
 				MusicCarouselItem script = newItem.GetComponent<MusicCarouselItem> ();
 				script.InitWithMusicData ((MusicData)itemData, position, this);
-				newItem.name = (position).ToString ();
+				newItem.name = position.ToString ();
 				//Arrange all items accordingly
 				UpdateDimensions ();
 		}
