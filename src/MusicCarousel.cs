@@ -164,8 +164,8 @@ public class MusicCarousel : CarouselBase
 		{
 				RectTransform panel = content.transform.parent.parent.GetComponent<RectTransform> ();
 
-				ScaleItems (false);
-				ScaleItems (true);
+				ScaleItems (LEFT_SIDE);
+				ScaleItems (RIGHT_SIDE);
 		}
 
 		private void ScaleItems (bool isRightSide)

@@ -154,8 +154,8 @@ public class TemplateCarousel : CarouselBase
 		{
 				RectTransform panel = content.transform.parent.parent.GetComponent<RectTransform> ();
 
-				ScaleItems (false);
-				ScaleItems (true);
+				ScaleItems (LEFT_SIDE);
+				ScaleItems (RIGHT_SIDE);
 		}
 
 		private void ScaleItems (bool isRightSide)
