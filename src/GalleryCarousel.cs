@@ -36,8 +36,8 @@ public class GalleryCarousel : CarouselBase
             
             } else {
             
-                string videoDataToJSONString = itemData as string;
-                script.InitWithVideoId(videoDataToJSONString, position, this);
+                string videoId = itemData as string;
+                script.InitWithVideoId(videoId, position, this);
             
             }
 			

@@ -286,14 +286,14 @@ public class GalleryCarouselItem : CarouselItemBase
 	{
 	}
 
-	private void SetThumbTexture(Texture2D text)
+	private void SetThumbTexture(Texture2D texture)
 	{
-		if(text == null){
+		if(texture == null){
 			Debug.LogWarning("Texture2D is null!");
 			return;
 		}
 		
-		coverImage.GetComponent<RawImage>().texture = text;
+		coverImage.GetComponent<RawImage>().texture = texture;
 	}
 	
 	public void Share()

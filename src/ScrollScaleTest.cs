@@ -20,8 +20,8 @@ public class ScrollScaleTest : CarouselBase {
         float xPos = GetXRelativeToPosition(position);
         float left = xPos - (itemWidth * 0.5f);
         float right = xPos + (itemWidth * 0.5f);
-        float dist1 = xPos - left;
-        float dist2 = right - xPos;
+        float leftDist = xPos - left;
+        float rightDist = right - xPos;
         float childLeftFocus = xPos - (itemWidth * focusFactor);
         float childRightFocus = xPos + (itemWidth * focusFactor);
         RectTransform middleChildTrans = null;
