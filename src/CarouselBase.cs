@@ -499,8 +499,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         float percentage = position.x;
         float totalWidth = GetTotalWidth();
         float xOffset = GetXOffsetForWidth(totalWidth);
-        float x = (totalWidth * percentage) - (percentage * itemWidth) - xOffset;
-        return x;
+        return (totalWidth * percentage) - (percentage * itemWidth) - xOffset;
     }
 
     /// <summary>
@@ -515,8 +514,7 @@ public class CarouselBase : MonoBehaviour, IPointerDownHandler, IPointerUpHandle
         float totalWidth = GetTotalWidth() - itemWidth;
 
         float deltaX = ((item * (itemWidth * scaleMin)) - ((item / count) * itemWidth)) + (item * itemPadding);
-        float normX = totalWidth > 0f ? deltaX / totalWidth : 0f;
-        return normX;
+        return totalWidth > 0f ? deltaX / totalWidth : 0f;
     }
 
     public float GetXNormalizedPosition(float position) {

@@ -326,8 +326,7 @@ public class CustomCarousel : CarouselBase {
             return 0f;
         }
 
-        float itemX = CalculateItemX(item);
-        return itemX;
+        return CalculateItemX(item);
     }
 
     /// <summary>

@@ -145,8 +145,7 @@ public class MusicCarousel : CarouselBase
 
 		private float GetContentPos ()
 		{
-				float c = itemPositions [0] - contentRectT.anchoredPosition.x;
-				return c;
+				return itemPositions [0] - contentRectT.anchoredPosition.x;
 		}
 
 		protected override void HasMoved (Vector2 newPosition)
@@ -292,8 +291,7 @@ public class MusicCarousel : CarouselBase
 		{
 				Vector3[] corners = new Vector3[4];
 				itemRect.GetWorldCorners (corners);
-				float length = corners [3].x - corners [0].x;
-				return length;
+				return corners [3].x - corners [0].x;
 		}
 
 		private float ItemCenterInWorldSpace (RectTransform itemRect)
@@ -318,8 +316,7 @@ public class MusicCarousel : CarouselBase
 
 		private float GetItemPosition (int index)
 		{
-				float pos = ((itemWidth + itemPadding) * index) * -1;
-				return pos;
+				return ((itemWidth + itemPadding) * index) * -1;
 		}
 
 		private void RearrangeItems (bool invert, Vector2 movement)

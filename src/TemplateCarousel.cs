@@ -135,8 +135,7 @@ public class TemplateCarousel : CarouselBase
 
 		private float GetContentPos ()
 		{
-				float c = itemPositions [0] - contentRectT.anchoredPosition.x;
-				return c;
+				return itemPositions [0] - contentRectT.anchoredPosition.x;
 		}
 
 		protected override void HasMoved (Vector2 newPosition)
@@ -280,14 +279,12 @@ public class TemplateCarousel : CarouselBase
 		{
 				Vector3[] corners = new Vector3[4];
 				itemRect.GetWorldCorners (corners);
-				float length = corners [3].x - corners [0].x;
-				return length;
+				return corners [3].x - corners [0].x;
 		}
 
 		private float GetItemPosition (int index)
 		{
-				float pos = ((itemWidth + itemPadding) * index) * -1;
-				return pos;
+				return ((itemWidth + itemPadding) * index) * -1;
 		}
 
 		private IEnumerator WaitForTween ()
